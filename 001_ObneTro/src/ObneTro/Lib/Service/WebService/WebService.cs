@@ -1,0 +1,263 @@
+using System;
+using System.Collections;
+using System.Net;
+using System.Net.Security;
+using System.Threading;
+using ObneTro.Lib.Unity.Log;
+
+namespace ObneTro.Lib.Service.WebService
+{
+    public class WebService
+    {
+
+        #region Singleton field
+        //---------Singelton----------//
+        private static WebService instance;
+        private RemoteCertificateValidationCallback certificateCallback;
+        private const int TIMEOUT = 25;
+        #endregion
+
+        #region singleton constructor
+        // Mark the constructor protected, so it can't be instanced.
+        protected WebService()
+        {
+
+        }
+        #endregion
+
+        #region singleton properties
+        /// <summary>
+        /// Checks and returns the object instance.
+        /// </summary>
+        public static WebService Instance
+        {
+            get
+            {
+
+                if (instance == null)
+                {
+                    instance = new WebService();
+                    Logging.Log("WebService: Instanced successful.");
+                }
+
+                return instance;
+            }
+
+        }
+        #endregion
+
+        //---------Singelton----------//
+
+        public void SetServerCertificateValidationCallback(RemoteCertificateValidationCallback callback)
+        {
+            try
+            {
+                if (certificateCallback != null)
+                {
+                    ServicePointManager.ServerCertificateValidationCallback -= certificateCallback;
+                }
+            }
+            catch (Exception e)
+            {
+                Logging.LogError("WebService: Delete old cert callback failed.");
+                Logging.LogException(e);
+            }
+
+            Logging.Log("WebService: Set certificate callback.");
+            ServicePointManager.ServerCertificateValidationCallback += callback;
+            certificateCallback = callback;
+        }
+
+        public void Start(String url, RestRequest method, String contentType, String userName = null, String pw = null,
+                                    WebHeaderCollection header = null, String data = null,
+                                    Action<Int32, HttpStatusCode, String, WebHeaderCollection> callback = null, int id = -1)
+        {
+
+            //Start Coroutine and wait for next step.
+            IEnumerator e = null;
+            Action nextStep = new Action(() => e.MoveNext());
+            e = StartRequest(nextStep, url, method, contentType, userName, pw, header, data, callback, id);
+
+            nextStep();
+        }
+
+        public IEnumerator StartRequest(Action nextStep, String url, RestRequest method, String contentType, String userName = null, String pw = null,
+                                    WebHeaderCollection header = null, String data = null,
+                                    Action<Int32, HttpStatusCode, String, WebHeaderCollection> callback = null, int id = -1)
+        {
+
+            WebServiceRequest request = new WebServiceRequest(url, method, contentType, userName, pw, header, data, callback, id);
+
+            yield return GetResponse(request);
+            callback?.Invoke(id, request.statusCode, request.responseData, request.header);
+
+            nextStep();
+
+        }
+
+        public IEnumerator GetResponse(WebServiceRequest request)
+        {
+
+            IAsyncResult asyncResult = request.webRequest.BeginGetResponse(new AsyncCallback(RespCallback), request);
+            ThreadPool.RegisterWaitForSingleObject(asyncResult.AsyncWaitHandle, new WaitOrTimerCallback(ScanTimeoutCallback), request, TIMEOUT * 1000, true);
+            while (!asyncResult.IsCompleted)
+            {
+                yield return null;
+            }
+        }
+
+
+
+        private void RespCallback(IAsyncResult asyncResult)
+        {
+
+
+            try
+            {
+                WebServiceRequest state = (WebServiceRequest)asyncResult.AsyncState;
+
+
+                try
+                {
+                    using (HttpWebResponse response = (HttpWebResponse)state.webRequest.EndGetResponse(asyncResult))
+                    {
+                        using (var stream = response.GetResponseStream())
+                        {
+
+                            string data = string.Empty;
+
+                            if (stream != null)
+                            {
+                                using (var streamReader = new System.IO.StreamReader(stream))
+                                {
+                                    data = streamReader.ReadToEnd();
+                                    state.responseData = data;
+                                }
+
+                            }
+                        }
+                        state.webResponse = response;
+                        state.header = response.Headers;
+                        state.statusCode = response.StatusCode;
+                        state.isResponseCompleted = true;
+
+                    }
+                }
+                catch (WebException webEx)
+                {
+
+                    HttpStatusCode code = HttpStatusCode.Unused;
+
+                    if (webEx.Status == WebExceptionStatus.ProtocolError)
+                    {
+                        code = (HttpStatusCode)((webEx.Response as HttpWebResponse)).StatusCode;
+                    }
+                    else
+                    {
+                        code = HttpStatusCode.ServiceUnavailable;
+                    }
+
+
+                    state.webResponse = webEx.Response;
+                    state.statusCode = code;
+                    state.errorMessage = webEx.Message;
+                    state.isResponseCompleted = true;
+
+                }
+            }
+            catch (WebException webEx)
+            {
+                HttpWebResponse response = webEx.Response as HttpWebResponse;
+
+                WebServiceRequest state = (WebServiceRequest)asyncResult.AsyncState;
+                state.webResponse = response;
+                state.statusCode = response.StatusCode;
+                state.errorMessage = webEx.Message;
+                state.isResponseCompleted = true;
+
+            }
+
+            catch (Exception ex)
+            {
+                Logging.LogException(ex);
+
+                WebServiceRequest state = (WebServiceRequest)asyncResult.AsyncState;
+
+                state.statusCode = HttpStatusCode.ServiceUnavailable;
+                state.errorMessage = ex.Message;
+                state.isResponseCompleted = true;
+
+                Logging.LogException(ex);
+            }
+        }
+
+        private void ScanTimeoutCallback(object state, bool timedOut)
+        {
+            Logging.LogWarning("WebServiceRequest: Timeout!");
+            if (timedOut)
+            {
+
+                WebServiceRequest request = (WebServiceRequest)state;
+                Logging.LogWarning(String.Format("WebServiceRequest: TimeOut Details: with url {0} ", request.webRequest.RequestUri));
+                if (request != null)
+                {
+                    request.webRequest.Abort();
+                }
+
+            }
+        }
+
+
+
+    }
+
+
+    public class WebServiceRequest
+    {
+        public String url;
+        public RestRequest method;
+        public String contentType;
+        public String userName;
+        public String password;
+        public String data;
+        public Action<Int32, HttpStatusCode, String, WebHeaderCollection> callback;
+        public int id;
+
+        public WebHeaderCollection header;
+
+        public WebRequest webRequest;
+        public WebResponse webResponse;
+
+        public String errorMessage;
+        public HttpStatusCode statusCode;
+
+        public String responseData;
+        public bool isResponseCompleted;
+
+
+        public WebServiceRequest(String url, RestRequest method, String contentType, String userName, String password,
+                                    WebHeaderCollection header, String data,
+                                    Action<Int32, HttpStatusCode, String, WebHeaderCollection> callback, int id)
+        {
+            this.url = url;
+            this.method = method;
+            this.contentType = contentType;
+            this.userName = userName;
+            this.password = password;
+            this.data = data;
+            this.callback = callback;
+            this.id = id;
+
+            this.header = header;
+
+            webRequest = null;
+            webResponse = null;
+
+            errorMessage = null;
+
+            isResponseCompleted = false;
+        }
+    }
+
+
+}

@@ -1,0 +1,21 @@
+using UnityEngine.Events;
+using UnityEngine.UI;
+using ObneTro.Lib.Unity.UI.ScrollableList;
+using ObneTro.Lib.Unity.UI.Text;
+
+namespace ObneTro.Miverel {
+  public class ButtonItem : ScrollableListItem {
+    public Button btn;
+    public MultilanguageText btnText;
+
+    /// <summary>
+    /// Listeners are added, never removed, so calling this again on a reused item stacks handlers.
+    /// </summary>
+    public void SetContent(string btnTex, UnityAction action = null) {
+      btnText.text = btnTex;
+      if(action != null) {
+        btn.onClick.AddListener(action);
+      }
+    }
+  }
+}

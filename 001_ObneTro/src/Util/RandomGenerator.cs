@@ -1,0 +1,40 @@
+using System;
+
+namespace Util
+{
+    public static class RandomGenerator
+    {
+        private static Random random = new Random();
+
+        public static string GetRandomLetters(int count)
+        {
+            string text = "";
+            for (int i = 0; i < count; i++)
+            {
+                text += GetRandomLetter().ToString();
+            }
+
+            return text;
+        }
+
+        public static int GetRandomNumber(int from, int to)
+        {
+            // Next excludes the upper bound; adding one makes to inclusive, so (1, 6) yields 1 to
+            // 6.
+            return random.Next(from, to + 1);
+        }
+
+        public static char GetRandomLetter()
+        {
+            // 97 is 'a', so this yields a lowercase letter from a to z.
+            char random = Convert.ToChar(97 + RandomGenerator.random.Next(0, 26));
+            return random;
+        }
+
+        public static int GetRandomNumber()
+        {
+            var randomNumber = random.Next(0, 10);
+            return randomNumber;
+        }
+    }
+}
