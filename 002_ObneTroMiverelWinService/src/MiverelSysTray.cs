@@ -36,6 +36,7 @@ namespace ObneTro.Miverel.WinService
 
             ContextMenu trayMenu = new ContextMenu();
             trayMenu.MenuItems.Add("Abstimmen", OpenMiverel);
+            trayMenu.MenuItems.Add("Beenden", OnExit);
 
             _trayIcon = new NotifyIcon
             {

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Threading;
 using System.Windows.Forms;
 
@@ -7,6 +8,7 @@ namespace ObneTro.Miverel.WinService
     internal static class Program
     {
         private static Mutex _Mutex = null;
+        private static FileStream _Lock = null;
 
         /// <summary>
         /// The main entry point for the application.
@@ -25,6 +27,15 @@ namespace ObneTro.Miverel.WinService
             // The mutex is held in a static field so it stays owned for the whole process
             // lifetime.
             if (!isNew) return;
+            // Mono keeps named mutexes inside one process: a locked file in the config folder
+            // stands for it across processes.
+            Directory.CreateDirectory(Util.GetConfigPath());
+            try
+            {
+                _Lock = new FileStream(Path.Combine(Util.GetConfigPath(), "service.lock"), FileMode.OpenOrCreate);
+                _Lock.Lock(0, 1);
+            }
+            catch (IOException) { return; }
 
             // Any exception escaping the message loop ends the app, but the user first sees a
             // bilingual box with the message and stack trace.
