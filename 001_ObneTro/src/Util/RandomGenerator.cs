@@ -1,6 +1,6 @@
 using System;
 
-namespace Util
+namespace ObneTro.Lib.Utility
 {
     public static class RandomGenerator
     {

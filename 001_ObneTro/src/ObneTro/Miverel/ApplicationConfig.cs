@@ -11,6 +11,7 @@ namespace ObneTro.Miverel
         private static ApplicationConfig instance;
         private static string path;
         public string BackendUrl = "https://readapi.mood-app.example/skBackend/api/v1";
+        public string NewsUrl = "https://dors.today/data:ajax-json/ask";
         public string Group;
 
         public long Lastvote = 0;

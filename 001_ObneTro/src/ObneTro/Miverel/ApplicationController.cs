@@ -54,7 +54,7 @@ namespace ObneTro.Miverel
             Invoke(nameof(CheckForUpdates), 5);
 
             // post pending moods on start
-            ApplicationUtility.Instance.Moods.PostPendingMoods();
+            ApplicationUtility.Instance.Moods.PostPendingMoods(0);
 
             // Once subscribed, deep links go through DeeplinkReceived into CodeScanned, the same
             // path a scanned QR code takes.
@@ -90,7 +90,7 @@ namespace ObneTro.Miverel
                 // aligned if the view order changes.
                 ShowViewController(3, 2);
             }
-            else if (start == StartView.TODAY)
+            else if (start == StartView.POPULAR)
             {
                 ShowViewController(3, 3);
             }

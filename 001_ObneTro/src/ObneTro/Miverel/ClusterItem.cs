@@ -4,6 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using ObneTro.Lib.Unity.Components.Multilanguage;
 using ObneTro.Lib.Unity.UI.ScrollableList;
+using ObneTro.Lib.Unity.Pattern;
 using ObneTro.Lib.Utility;
 using ObneTro.Miverel.Application.State;
 

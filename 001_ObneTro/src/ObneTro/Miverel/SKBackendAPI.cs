@@ -2,14 +2,12 @@ using MiverelApplication.Utility;
 using UnityEngine;
 using ObneTro.Miverel.Application.State;
 using ObneTro.Lib.Utility.Crypt;
-using ObneTro.Miverel.Gui.Views;
 using ObneTro.Lib.Unity.Log;
 using ObneTro.Lib.Service.WebService;
 using System.Net;
 using System;
 using ObneTro.Lib.Unity.Json;
 using ObneTro.Lib.Utility;
-using ObneTro.Miverel.Gui.Controls;
 using System.Net.Security;
 using System.Security.Cryptography.X509Certificates;
 
@@ -55,9 +53,9 @@ namespace ObneTro.Miverel
 
         public void GetNewsForTheme(int id, Theme theme, Action<int, HttpStatusCode, string, WebHeaderCollection> callback)
         {
-            // This request goes to a fixed external host rather than the configured backend, and
-            // it sends no key.
-            string url = string.Format("https://dors.today/data:ajax-json/ask/code-{0}/lasttime-{1}/", theme.code, theme.lastDorsUpdateTimestamp);
+            // This request goes to the news host of conf.ini (NewsUrl) rather than the configured
+            // backend, and it sends no key.
+            string url = string.Format("{0}/code-{1}/lasttime-{2}/", ApplicationConfig.Instance.NewsUrl, theme.code, theme.lastDorsUpdateTimestamp);
 
             Logging.Log(this, string.Format("Request new news for {0} with timestamp {1}", theme.name, theme.lastDorsUpdateTimestamp));
             WebService.Instance.Start(url, RestRequest.GET, "application/json", null, null, null, null, callback, id);

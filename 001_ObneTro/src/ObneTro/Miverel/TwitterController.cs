@@ -1,13 +1,9 @@
-using MiverelApplication.Loader;
 using MiverelApplication.Utility;
 using TwitterKit.Unity;
 using UnityEngine;
-using ObneTro.Lib.Service.LoaderService;
 using ObneTro.Lib.Unity.Log;
 using ObneTro.Miverel;
 using ObneTro.Miverel.Application.State;
-using ObneTro.Miverel.Gui.Controls;
-using ObneTro.Miverel.Gui.Views;
 
 namespace ObneTro.Miverel
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Serialization;
 using ObneTro.Lib.Unity.Pattern;
-using ObneTro.Miverel.EvaluationSeries;
 namespace ObneTro.Miverel.Obsolete
 {
 

@@ -4,7 +4,6 @@ using UnityEngine;
 using ObneTro.Lib.Unity.Json;
 using ObneTro.Lib.Unity.Log;
 using ObneTro.Lib.Unity.Pattern;
-using ObneTro.Lib.Unity.WebRequest;
 using ObneTro.Miverel.Application.Utility;
 
 namespace ObneTro.Miverel.Obsolete

@@ -3,7 +3,6 @@ using UnityEngine;
 using WebService = ObneTro.Lib.Service.WebService;
 using Json       = ObneTro.Lib.Unity.Json;
 using Log        = ObneTro.Lib.Unity.Log;
-using Utility    = ObneTro.Lib.Unity.Utility;
 
 using UI         = ObneTro.Lib.Unity.UI;
 

@@ -2,8 +2,10 @@ using System;
 using System.Collections;
 using System.Net;
 using System.Net.Security;
+using System.Text;
 using System.Threading;
 using ObneTro.Lib.Unity.Log;
+using ObneTro.Lib.Unity.Threading;
 
 namespace ObneTro.Lib.Service.WebService
 {
@@ -73,12 +75,8 @@ namespace ObneTro.Lib.Service.WebService
                                     Action<Int32, HttpStatusCode, String, WebHeaderCollection> callback = null, int id = -1)
         {
 
-            //Start Coroutine and wait for next step.
-            IEnumerator e = null;
-            Action nextStep = new Action(() => e.MoveNext());
-            e = StartRequest(nextStep, url, method, contentType, userName, pw, header, data, callback, id);
-
-            nextStep();
+            //Start Coroutine, so the callback arrives on the main thread.
+            StartCourotineHelper.Instance.StartCoroutine(StartRequest(() => { }, url, method, contentType, userName, pw, header, data, callback, id));
         }
 
         public IEnumerator StartRequest(Action nextStep, String url, RestRequest method, String contentType, String userName = null, String pw = null,
@@ -97,10 +95,15 @@ namespace ObneTro.Lib.Service.WebService
 
         public IEnumerator GetResponse(WebServiceRequest request)
         {
+            if (request.isResponseCompleted)
+            {
+                yield break;
+            }
 
             IAsyncResult asyncResult = request.webRequest.BeginGetResponse(new AsyncCallback(RespCallback), request);
             ThreadPool.RegisterWaitForSingleObject(asyncResult.AsyncWaitHandle, new WaitOrTimerCallback(ScanTimeoutCallback), request, TIMEOUT * 1000, true);
-            while (!asyncResult.IsCompleted)
+            // The async result completes before RespCallback has filled the request, so wait for that.
+            while (!request.isResponseCompleted)
             {
                 yield return null;
             }
@@ -250,12 +253,41 @@ namespace ObneTro.Lib.Service.WebService
 
             this.header = header;
 
-            webRequest = null;
+            webRequest = WebRequest.Create(url);
+            webRequest.Method = method.ToString();
+            webRequest.ContentType = contentType;
+            if (!string.IsNullOrEmpty(userName))
+            {
+                webRequest.Headers[HttpRequestHeader.Authorization] = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(userName + ":" + password));
+            }
+            if (header != null)
+            {
+                webRequest.Headers.Add(header);
+            }
             webResponse = null;
 
             errorMessage = null;
 
             isResponseCompleted = false;
+
+            if (data != null)
+            {
+                try
+                {
+                    byte[] body = Encoding.UTF8.GetBytes(data);
+                    using (var stream = webRequest.GetRequestStream())
+                    {
+                        stream.Write(body, 0, body.Length);
+                    }
+                }
+                catch (WebException webEx)
+                {
+                    // Without a connection the request is answered at once, as RespCallback does.
+                    statusCode = HttpStatusCode.ServiceUnavailable;
+                    errorMessage = webEx.Message;
+                    isResponseCompleted = true;
+                }
+            }
         }
     }
 

@@ -8,6 +8,7 @@ using ObneTro.Lib.Utility;
 using ObneTro.Lib.Unity;
 using ObneTro.Lib.Unity.Pattern;
 using ObneTro.Lib.Unity.Services.GeoLocation;
+using Log = ObneTro.Lib.Unity.Log;
 
 namespace ObneTro.Miverel.Application.Utility
 {

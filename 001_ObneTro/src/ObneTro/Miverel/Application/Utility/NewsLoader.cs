@@ -5,6 +5,7 @@ using ObneTro.Miverel.Application.State;
 using ObneTro.Miverel.Backend.Types;
 using ObneTro.Lib.Unity;
 using ObneTro.Lib.Unity.Pattern;
+using Log = ObneTro.Lib.Unity.Log;
 
 namespace ObneTro.Miverel.Application.Utility
 {

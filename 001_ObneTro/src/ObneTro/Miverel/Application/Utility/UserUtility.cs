@@ -16,7 +16,7 @@ namespace ObneTro.Miverel.Application.Utility
         private readonly UserState user;
         private readonly UserState devUser;
         private bool createUserRequestIsRunning;
-        public UserUtility(ObneTro.Miverel.MiverelApplication.State.ApplicationState state) : base(state)
+        public UserUtility(global::MiverelApplication.State.ApplicationState state) : base(state)
         {
             user = state.user;
             devUser = state.devUser;
@@ -42,7 +42,7 @@ namespace ObneTro.Miverel.Application.Utility
         {
             get
             {
-                if (!Lib.Unity.Pattern.MonoBehaviorSingleton<ObneTro.Miverel.MiverelApplication.Utility.ApplicationUtility>.Instance.Backend.UsingDev)
+                if (!Lib.Unity.Pattern.MonoBehaviorSingleton<global::MiverelApplication.Utility.ApplicationUtility>.Instance.Backend.UsingDev)
                 {
                     return user;
                 }

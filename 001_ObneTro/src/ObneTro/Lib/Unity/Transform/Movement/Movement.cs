@@ -106,6 +106,7 @@ namespace ObneTro.Lib.Unity.Transform.Movement
             {
                 // With zero duration the panel jumps straight to the target.
                 rectTransform.position = target;
+                moveTo = -1;
                 return;
             }
 

@@ -6,7 +6,7 @@ namespace ObneTro.Lib.Unity.UI.Tabbar
     public class Tab : MonoBehaviour
     {
         public int id;
-        public Text text;
+        public UnityEngine.UI.Text text;
         public GameObject activeUnderline;
         private RectTransform textRect;
         private bool init = false;
