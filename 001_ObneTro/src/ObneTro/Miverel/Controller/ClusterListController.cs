@@ -75,8 +75,7 @@ namespace ObneTro.Miverel.Controller
         private ClusterItem CreateItem()
         {
             ClusterItem item = Instantiate(itemTemplate, content.transform, false);
-            // Each row gets its own event, so a press opens only that row's theme.
-            item.OnButtonPressed = new ClusterItem.IntEvent();
+            item.OnButtonPressed = item.OnButtonPressed ?? new ClusterItem.IntEvent();
             item.OnButtonPressed.AddListener(OpenTheme);
             item.gameObject.SetActive(true);
             return item;
