@@ -65,6 +65,13 @@ namespace Tests
         /// the engine as at a start (subscriptions of the old app dropped), then the host starts. No frame runs yet.</summary>
         public static void Restart(params string[] args)
         {
+            NewProcess(args);
+            Host.Start();
+        }
+
+        /// <summary>The app's statics as in a new process, with this command line; nothing loaded yet.</summary>
+        public static void NewProcess(params string[] args)
+        {
             PlayerLoop.Reset();
             foreach (string name in new[] { "deepLinkActivated", "logMessageReceivedThreaded" })
                 typeof(Application).GetField(name, Statics).SetValue(null, null);
@@ -77,7 +84,6 @@ namespace Tests
                 type.TypeInitializer?.Invoke(null, null);
             }
             typeof(CommandLine).GetField("args", Statics).SetValue(null, new[] { "MIVEREL KAWSAY.exe" }.Concat(args).ToArray());
-            Host.Start();
         }
 
         /// <summary>Frames at the real pace until done; false when it did not come within the seconds.</summary>
@@ -216,7 +222,7 @@ namespace Tests
                     for (var end = DateTime.UtcNow.AddSeconds(60); !shown && DateTime.UtcNow < end;)
                     {
                         tray.StandardInput.WriteLine();
-                        shown = lines.TryTake(out string line, 1000) && line.EndsWith("NavigationBar/Main/TextBtn/Text: HAFENGEBURTSTAG");
+                        while (!shown && lines.TryTake(out string line, 500)) shown = line.EndsWith("NavigationBar/Main/TextBtn/Text: HAFENGEBURTSTAG");
                     }
                     Assert.True(shown);
                     tray.StandardInput.WriteLine("quit");

@@ -31,7 +31,7 @@ namespace Tests
         public BackendClientTests()
         {
             _ = TestEnvironment.ConfigHome;
-            PlayerLoop.Reset();
+            App.NewProcess();
             server.Start();
             // A saved empty state, loaded and removed again: the state of a first start.
             string folder = ApplicationUtility.Instance.General.DataPathToSpecialFolder, file = Path.Combine(folder, "ApplicationState.jer");

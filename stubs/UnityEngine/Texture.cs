@@ -120,7 +120,7 @@ namespace UnityEngine
         /// <summary>Reads Resources/&lt;path&gt;.* beside the program: .png/.jpg → Texture2D, other files → TextAsset; missing → null.</summary>
         public static Object Load(string path)
         {
-            var full = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources", path.Replace('\\', '/'));
+            var full = Path.Combine(Path.GetDirectoryName(typeof(Resources).Assembly.Location), "Resources", path.Replace('\\', '/'));
             var dir = Path.GetDirectoryName(full);
             if (!Directory.Exists(dir)) return null;
             var file = Directory.GetFiles(dir, Path.GetFileName(full) + ".*").OrderBy(f => f).FirstOrDefault();

@@ -87,6 +87,8 @@ namespace ObneTro.Lib.Service.WebService
             WebServiceRequest request = new WebServiceRequest(url, method, contentType, userName, pw, header, data, callback, id);
 
             yield return GetResponse(request);
+            // The callback always comes in a later frame than the request, even when the answer is already in.
+            yield return null;
             callback?.Invoke(id, request.statusCode, request.responseData, request.header);
 
             nextStep();
