@@ -50,6 +50,7 @@ namespace ObneTro.Miverel.Application.Utility
                 callbacks.Add(new CallbackForTheme
                               {
                                   id = id,
+                                  code = code,
                                   callback = callback
                               });
             }
@@ -59,7 +60,7 @@ namespace ObneTro.Miverel.Application.Utility
         
         private void LoadThemeCallback(int id, System.Net.HttpStatusCode code, string response, System.Net.WebHeaderCollection header)
         {
-            // The callback is removed on any status but only invoked after an OK reply.
+            // The callback is removed on any status; a refused code is handed back too, with no theme stored.
             CallbackForTheme callbackForTheme =  callbacks.FirstOrDefault(c => c.id == id);
             
             if (code == System.Net.HttpStatusCode.OK)
@@ -78,6 +79,10 @@ namespace ObneTro.Miverel.Application.Utility
                 {
                     callbackForTheme.callback(theme.code);
                 }
+            }
+            else if (callbackForTheme != null)
+            {
+                callbackForTheme.callback(callbackForTheme.code);
             }
 
             if (callbackForTheme != null)
@@ -403,6 +408,7 @@ namespace ObneTro.Miverel.Application.Utility
         private class CallbackForTheme
         {
             public int id;
+            public string code;
             public Action<string> callback;
         }
     }
