@@ -99,14 +99,11 @@ namespace ObneTro.Miverel
 
         private void ExecuteImageLoader()
         {
-            ImageRequest currentRequest;
+            // Images on disk are LoadImageAsync's, so the first request of another image is taken.
+            ImageRequest currentRequest = requests.Find(x => !File.Exists(Path.Combine(Path.Combine(MonoBehaviorSingleton<ApplicationUtility>.Instance.General.DataPath, "images"), $"{x.imageId}.png")));
             // Only one backend request runs at a time; the next one starts from
             // ImageLoadedCallback once isLoading is cleared.
-            if (requests.Count > 0 && !isLoading)
-            {
-                currentRequest = requests[0];
-            }
-            else
+            if (currentRequest == null || isLoading)
             {
                 return;
             }

@@ -64,6 +64,7 @@ namespace ObneTro.Miverel.Controller
                     items.Add(CreateItem());
                 }
                 items[i].UpdateItem(themes[i]);
+                items[i].name = themes[i].code;
             }
             while (items.Count > themes.Count)
             {
