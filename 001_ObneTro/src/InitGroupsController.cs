@@ -53,7 +53,7 @@ public class InitGroupsController : SceneController, global::ObneTro.Miverel.App
         Logging.Log(this, $"Received scanned string: {inputString}");
         // Only links with the app's resource prefix are accepted; anything else shows the scan
         // failure popup and nothing is loaded.
-        if (!inputString.StartsWith("https://resources.moodapp.example"))
+        if (!inputString.StartsWith("https://resources.mood-app.example"))
         {
             ShowScanFailurePopup();
             return;

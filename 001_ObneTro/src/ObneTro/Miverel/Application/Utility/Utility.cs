@@ -375,6 +375,7 @@ namespace ObneTro.Miverel.Application.Utility
             else
             {
                 groups.groups.Remove(ex);
+                NotifyObservers();
 
                 ObneTro.Lib.Unity.Log.Logging.Log(typeof(GroupState).Name, string.Format("The group '{0}' with the code '{1}-{2}' was removed successful.", group.name, group.id, group.token));
             }
@@ -389,6 +390,7 @@ namespace ObneTro.Miverel.Application.Utility
             if (!GroupCodeIsValid(code))
             {
                 ObneTro.Lib.Unity.Log.Logging.LogWarning(this, "Group code " + code + " is invalid");
+                callback?.Invoke(false, code, null, null);
                 return false;
             }
             if (groups.groups.Find((group) => group.token == code) != null)
@@ -434,9 +436,9 @@ namespace ObneTro.Miverel.Application.Utility
             {
                 var json = Json.FromJson<Tokens>(data);
                 // Only the token whose id matches the requested id is used. If none matches, the
-                // method returns at this point.
+                // request ends as refused.
                 var token = json.tokens.Find((t) => t.id == request.id);
-                if (token == null) { return; }
+                if (token == null) { request.callback?.Invoke(false, request.token, null, null); requests.Remove(request); return; }
                 var group = new Group() { token = request.token, name = token.name, id = token.id };
                 request.callback?.Invoke(true, request.token, group.name, null);
                 AddGroup(group);
