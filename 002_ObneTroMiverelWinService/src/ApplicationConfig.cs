@@ -39,6 +39,10 @@ namespace ObneTro.Miverel.WinService
         public string LastCluster = "";
         public List<string> Cluster = new List<string>();
         public List<int> UserTags = new List<int>();
+        public string NewsUrl = "https://dors.today/data:ajax-json/ask";
+        public string SmtpHost;
+        public int SmtpPort = 587;
+        public bool SmtpTls = true;
 
         /// <summary>
         /// Lazy singleton: the first read loads, normalises the group and writes the file back. Any

@@ -12,6 +12,10 @@ namespace ObneTro.Miverel
         private static string path;
         public string BackendUrl = "https://readapi.mood-app.example/skBackend/api/v1";
         public string NewsUrl = "https://dors.today/data:ajax-json/ask";
+        // Mail server of the error reports; empty keeps the one ErrorReporter.Init sets.
+        public string SmtpHost;
+        public int SmtpPort = 587;
+        public bool SmtpTls = true;
         public string Group;
 
         public long Lastvote = 0;

@@ -1,6 +1,7 @@
 using System.IO;
 using MiverelApplication.Utility;
 using ObneTro.Lib.Service.ErrorReporter;
+using ObneTro.Lib.Service.Mail;
 using ObneTro.Lib.Unity.Log;
 using ObneTro.Lib.Utility.Pattern.State;
 
@@ -41,6 +42,10 @@ namespace ObneTro.Miverel
                                new[] { logFile, Path.Combine(app.General.DataPath, "ApplicationState.jer") });
 
             ApplicationConfig config = ApplicationConfig.Instance;
+            if (!string.IsNullOrEmpty(config.SmtpHost))
+            {
+                MailService.SetupSmtp(config.SmtpHost, config.SmtpPort, config.SmtpTls, "SMTP_USERNAME", "SMTP_PASSWORD");
+            }
             if (!string.IsNullOrEmpty(config.BackendUrl))
             {
                 app.Backend.UpdateExternalUrl(config.BackendUrl);
