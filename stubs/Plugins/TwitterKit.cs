@@ -5,15 +5,6 @@ namespace TwitterKit.Unity
 {
     public class TwitterSession
     {
-        public long id;
-        public string userName;
-        public TwitterAuthToken authToken = new TwitterAuthToken();
-    }
-
-    public class TwitterAuthToken
-    {
-        public string token = "";
-        public string secret = "";
     }
 
     public class ApiError
@@ -31,8 +22,8 @@ namespace TwitterKit.Unity
         /// <summary>Signs in at once: a session for the stand-in user.</summary>
         public static void LogIn(Action<TwitterSession> successCallback, Action<ApiError> failureCallback)
         {
-            Session = new TwitterSession { id = 1, userName = "miverel" };
-            Console.WriteLine("Twitter.LogIn: " + Session.userName);
+            Session = new TwitterSession();
+            Console.WriteLine("Twitter.LogIn: miverel");
             successCallback?.Invoke(Session);
         }
 

@@ -15,13 +15,11 @@ namespace ZXing
     public class DecodingOptions
     {
         public bool TryHarder { get; set; }
-        public bool PureBarcode { get; set; }
     }
 
     public class BarcodeReader
     {
         public bool AutoRotate { get; set; }
-        public bool TryInverted { get; set; }
         public DecodingOptions Options { get; set; } = new DecodingOptions();
 
         /// <summary>Decodes a picture given as Unity Color32 pixels (rows from bottom to top); null when no code is found.</summary>
@@ -36,9 +34,8 @@ namespace ZXing
                     int i = (y * width + x) * 4;
                     rgba[i] = c.r; rgba[i + 1] = c.g; rgba[i + 2] = c.b; rgba[i + 3] = c.a;
                 }
-            var reader = new Net.BarcodeReaderGeneric { AutoRotate = AutoRotate, TryInverted = TryInverted };
+            var reader = new Net.BarcodeReaderGeneric { AutoRotate = AutoRotate };
             reader.Options.TryHarder = Options.TryHarder;
-            reader.Options.PureBarcode = Options.PureBarcode;
             var source = new Net.RGBLuminanceSource(rgba, width, height, Net.RGBLuminanceSource.BitmapFormat.RGBA32);
             var result = reader.Decode(source);
             return result == null ? null : new Result(result.Text);

@@ -11,7 +11,6 @@ namespace UnityEngine
 
     public class LocationService
     {
-        public bool isEnabledByUser => false;
         public LocationServiceStatus status => LocationServiceStatus.Stopped;
         public LocationInfo lastData => default;
         public void Start() { }

@@ -24,7 +24,6 @@ namespace UnityEngine
 
         /// <summary>Destroys at the end of the frame (PlayerLoop.Step); OnDisable/OnDestroy are sent then.</summary>
         public static void Destroy(Object obj) => Engine.QueueDestroy(obj);
-        public static void DestroyImmediate(Object obj) => Engine.DestroyNow(obj, true);
         public static void DontDestroyOnLoad(Object target)
         {
             var go = (target as GameObject) ?? (target as Component)?.gameObject;
@@ -162,7 +161,6 @@ namespace UnityEngine
         public void Invoke(string methodName, float time) => Engine.invokes.Add(new Engine.Invocation { target = this, method = methodName, due = Time.time + time });
         public void CancelInvoke() => Engine.invokes.RemoveAll(i => i.target == (object)this);
         public void CancelInvoke(string methodName) => Engine.invokes.RemoveAll(i => i.target == (object)this && i.method == methodName);
-        public bool IsInvoking(string methodName) => Engine.invokes.Any(i => i.target == (object)this && i.method == methodName);
 
         /// <summary>Runs the routine to its first yield now, then on each frame (PlayerLoop.Step).</summary>
         public Coroutine StartCoroutine(IEnumerator routine)
@@ -178,8 +176,6 @@ namespace UnityEngine
             Engine.Advance(c);
             return c;
         }
-        public void StopCoroutine(Coroutine routine) { if (routine != null) routine.done = true; }
-        public void StopAllCoroutines() => Engine.StopCoroutines(this);
     }
 
     public class YieldInstruction { }

@@ -8,11 +8,6 @@ namespace UnityEngine
 {
     public class AsyncOperation : YieldInstruction
     {
-        public bool isDone => true;
-        public float progress => 1f;
-        public bool allowSceneActivation { get; set; } = true;
-        /// <summary>Already done: a handler added is called at once.</summary>
-        public event Action<AsyncOperation> completed { add => value?.Invoke(this); remove { } }
     }
 }
 
@@ -28,8 +23,6 @@ namespace UnityEngine.SceneManagement
 
         public string name => sceneName ?? "";
         public bool isLoaded => SceneManager.loaded.Contains(this);
-        public int buildIndex => -1;
-        public int rootCount => GetRootGameObjects().Length;
         public bool IsValid() => handle != 0;
         public GameObject[] GetRootGameObjects()
         {
@@ -60,8 +53,6 @@ namespace UnityEngine.SceneManagement
 
         public static int sceneCount => loaded.Count;
         public static Scene GetSceneAt(int index) => loaded[index];
-        public static Scene GetActiveScene() => active;
-        public static bool SetActiveScene(Scene scene) { if (!scene.isLoaded) return false; active = scene; return true; }
         public static Scene GetSceneByName(string name) => loaded.LastOrDefault(s => s.name == name);
 
         public static void LoadScene(string sceneName, LoadSceneMode mode = LoadSceneMode.Single)
@@ -82,12 +73,6 @@ namespace UnityEngine.SceneManagement
                     catch (Exception e) { Debug.LogException(e); }
             }
             finally { loading.Pop(); }
-        }
-
-        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode = LoadSceneMode.Single)
-        {
-            LoadScene(sceneName, mode);
-            return new AsyncOperation();
         }
 
         /// <summary>Destroys the objects of the (last loaded) scene of that name at once; null when none is loaded.</summary>

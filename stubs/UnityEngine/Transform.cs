@@ -31,8 +31,6 @@ namespace UnityEngine
 
         public Transform parent { get => parentField; set => SetParent(value); }
         public Transform root => parentField == null ? this : parentField.root;
-        public int childCount => children.Count;
-        public Transform GetChild(int index) => children[index];
 
         public void SetParent(Transform parent) => SetParent(parent, true);
         public void SetParent(Transform parent, bool worldPositionStays)
@@ -57,7 +55,6 @@ namespace UnityEngine
             return t;
         }
 
-        public int GetSiblingIndex() => parentField?.children.IndexOf(this) ?? 0;
         public void SetSiblingIndex(int index)
         {
             if (parentField == null) return;
@@ -65,7 +62,6 @@ namespace UnityEngine
             parentField.children.Insert(Math.Max(0, Math.Min(index, parentField.children.Count)), this);
         }
         public void SetAsFirstSibling() => SetSiblingIndex(0);
-        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
 
         public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
     }
@@ -76,7 +72,6 @@ namespace UnityEngine
         public Vector2 anchorMax { get; set; } = new Vector2(.5f, .5f);
         public Vector2 sizeDelta { get; set; } = new Vector2(100, 100);
         public Vector2 pivot { get; set; } = new Vector2(.5f, .5f);
-        public Vector2 anchoredPosition { get => localPosition; set => localPosition = value; }
 
         /// <summary>Size from sizeDelta plus the anchors' share of the parent (the screen at the root).</summary>
         public Rect rect

@@ -19,8 +19,6 @@ namespace UnityEngine.Events
     {
         [NonSerialized] internal List<Delegate> calls = new List<Delegate>();
 
-        public void RemoveAllListeners() => calls.Clear();
-        public int GetListenerCount() => calls.Count;
 
         /// <summary>For Instantiate: the clone gets its own copy of the listeners.</summary>
         internal UnityEventBase Clone()
@@ -81,7 +79,6 @@ namespace UnityEngine.UI
 
     public class Selectable : MonoBehaviour
     {
-        public bool interactable { get; set; } = true;
     }
 
     public class Button : Selectable
@@ -117,9 +114,7 @@ namespace UnityEngine.UI
 
     public class InputField : Selectable
     {
-        [Serializable] public class SubmitEvent : UnityEvent<string> { }
         [Serializable] public class OnChangeEvent : UnityEvent<string> { }
-        public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
         public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
         string textField = "";
         public string text
@@ -149,6 +144,5 @@ namespace UnityEngine.UI
     public class LayoutElement : MonoBehaviour
     {
         public virtual float preferredWidth { get; set; } = -1;
-        public virtual float preferredHeight { get; set; } = -1;
     }
 }
