@@ -162,7 +162,7 @@ namespace Tests
         }
 
         [Fact]
-        public void StartedAsTheTrayStartsIt_OpensTheCodesThemeOnce()
+        public void StartedAsTheTrayStartsIt_OpensTheCodesThemeOnce_WithANewGroup_OnceTheGroupHasLoaded()
         {
             App.Install(url);
             App.Restart("-code", "klimaBerlin");
@@ -174,6 +174,11 @@ namespace Tests
             App.Restart();
             Host.Frames(2, 0.1f);
             Assert.Equal("MIVEREL WELTWEIT", NavigationBar);
+            Host.Execute("quit");
+
+            App.Restart("-group", "4-Z7VJVKNE", "-code", "spieltagElbe");
+            Assert.True(App.Until(() => NavigationBar == "SPIELTAG SV ELBE"));
+            Assert.Equal("Sportverein Elbe", App.Utility.Groups.GetGroup(4).name);
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using MiverelApplication.Utility;
 using ObneTro.Lib.Unity.Log;
 using StartParameters = ObneTro.Lib.Unity.StartParameter.StartParameter;
@@ -7,7 +8,8 @@ namespace ObneTro.Miverel
 {
     /// <summary>
     /// The app's start parameters (command line or deep link): "code" opens that theme after
-    /// start, "group" loads that group.
+    /// start, "group" loads that group. A theme of a group not yet known opens once the group has
+    /// loaded, since only then does the backend key cover it.
     /// </summary>
     public static class MiverelStartParameter
     {
@@ -26,8 +28,29 @@ namespace ObneTro.Miverel
             if (parameters.TryGetValue("group", out string group) && !string.IsNullOrEmpty(group))
             {
                 Logging.Log(typeof(MiverelStartParameter), "Found group in start parameter: " + group);
-                ApplicationUtility.Instance.Groups.LoadGroup(group);
+                if (string.IsNullOrEmpty(code) || ApplicationUtility.Instance.Groups.GetGroup(group.Split('-').Last()) != null)
+                {
+                    ApplicationUtility.Instance.Groups.LoadGroup(group);
+                    return;
+                }
+                ApplicationUtility.Instance.Settings.StartTheme = null;
+                ApplicationUtility.Instance.Groups.LoadGroup(group, (success, token, name, error) => OpenTheme(code, token));
             }
+        }
+
+        /// <summary>
+        /// Opens the theme in the running main scene, or leaves it as start theme for the main
+        /// scene's start.
+        /// </summary>
+        private static void OpenTheme(string code, string group)
+        {
+            ApplicationController controller = UnityEngine.Object.FindObjectOfType<ApplicationController>();
+            if (controller == null)
+            {
+                ApplicationUtility.Instance.Settings.StartTheme = code;
+                return;
+            }
+            controller.AddCode(code, group);
         }
     }
 }
