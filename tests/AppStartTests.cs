@@ -113,6 +113,30 @@ namespace Tests
         }
     }
 
+    /// <summary>An App test that reads the console (the app's log, the backend's requests), captured from its start.</summary>
+    public abstract class AppConsoleTests : IDisposable
+    {
+        protected readonly string url;
+        readonly StringWriter log = new StringWriter();
+        readonly TextWriter synced, console = Console.Out;
+
+        protected AppConsoleTests(BackendFixture backend)
+        {
+            url = backend.Server.BaseUrl;
+            Console.SetOut(synced = TextWriter.Synchronized(log));
+        }
+
+        public void Dispose()
+        {
+            Console.SetOut(console);
+            Environment.SetEnvironmentVariable(WebCamTexture.CameraVariable, null);
+            App.End();
+        }
+
+        /// <summary>The console output so far, read under the writers' lock.</summary>
+        protected string Output { get { lock (synced) return log.ToString(); } }
+    }
+
     [Collection("App")]
     public class AppStartTests : IDisposable
     {

@@ -15,27 +15,13 @@ namespace Tests
 {
     /// <summary>Codes (scan, deep link, in-app browser link), search, the theme lists with their images and news badges.</summary>
     [Collection("App")]
-    public class CodesAndListsTests : IDisposable
+    public class CodesAndListsTests : AppConsoleTests
     {
         const string Prefix = "https://resources.mood-app.example/";
         const string Views = "ApplicationController/Views/ViewController3/";
         const string Failed = "QR-Code scannen fehlgeschlagen";
-        readonly string url;
-        readonly StringWriter log = new StringWriter();
-        readonly TextWriter output, console = Console.Out;
 
-        public CodesAndListsTests(BackendFixture backend)
-        {
-            url = backend.Server.BaseUrl;
-            Console.SetOut(output = TextWriter.Synchronized(log));
-        }
-
-        public void Dispose()
-        {
-            Console.SetOut(console);
-            Environment.SetEnvironmentVariable(WebCamTexture.CameraVariable, null);
-            App.End();
-        }
+        public CodesAndListsTests(BackendFixture backend) : base(backend) { }
 
         static string NavigationBar => App.Text("NavigationBar/Main/TextBtn/Text");
 
@@ -48,14 +34,8 @@ namespace Tests
 
         static Sprite RowImage(string row) => GameObject.Find(Views + row + "/Image")?.GetComponent<Image>().sprite;
 
-        /// <summary>The console output so far (the backend prints each request), read under the writers' lock.</summary>
-        string Log()
-        {
-            lock (output) return log.ToString();
-        }
-
         /// <summary>Backend requests of the image since the log position.</summary>
-        int ImageRequests(int id, int from) => Regex.Matches(Log().Substring(from), $"GET /skBackend/api/v1/image\\?id={id}&").Count;
+        int ImageRequests(int id, int from) => Regex.Matches(Output.Substring(from), $"GET /skBackend/api/v1/image\\?id={id}&").Count;
 
         /// <summary>A later start with conf.ini's group 7-NBTK11OK and place Hamburg, my themes shown, its check for news
         /// and groups 5 s after start done: every request of the start answered (none for half a second).</summary>
@@ -74,7 +54,7 @@ namespace Tests
             var last = DateTime.UtcNow;
             Assert.True(App.Until(() =>
             {
-                int now = Regex.Matches(Log(), "Backend: ").Count;
+                int now = Regex.Matches(Output, "Backend: ").Count;
                 if (now != requests) (requests, last) = (now, DateTime.UtcNow);
                 return Rows("ThemesView").Length == 3 && DateTime.UtcNow - last > TimeSpan.FromSeconds(0.5);
             }));
@@ -164,14 +144,14 @@ namespace Tests
             if (Directory.Exists(images)) Directory.Delete(images, true);
             Func<bool> shown = () => RowImage("CurrentView/Content/miverelGlobal") != null && RowImage("CurrentView/Content/klimaBerlin") != null;
 
-            int first = Log().Length;
+            int first = Output.Length;
             App.Restart();
             Assert.True(App.Until(shown));
             Assert.Equal(1, ImageRequests(2, first));
             Assert.True(File.Exists(Path.Combine(images, "2.png")));
             Host.Execute("quit");
 
-            int second = Log().Length;
+            int second = Output.Length;
             App.Restart();
             Assert.True(App.Until(() => shown() && ImageRequests(0, second) > 0));
             Assert.Equal(0, ImageRequests(2, second));

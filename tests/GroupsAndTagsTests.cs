@@ -18,24 +18,9 @@ namespace Tests
 {
     /// <summary>Groups by code or link, GroupsSettings, the local group update, user tags, the first-run guide.</summary>
     [Collection("App")]
-    public class GroupsAndTagsTests : IDisposable
+    public class GroupsAndTagsTests : AppConsoleTests
     {
-        readonly string url;
-        readonly StringWriter log = new StringWriter();
-        readonly TextWriter console = Console.Out;
-
-        public GroupsAndTagsTests(BackendFixture backend)
-        {
-            url = backend.Server.BaseUrl;
-            Console.SetOut(TextWriter.Synchronized(log));
-        }
-
-        public void Dispose()
-        {
-            Console.SetOut(console);
-            Environment.SetEnvironmentVariable(WebCamTexture.CameraVariable, null);
-            App.End();
-        }
+        public GroupsAndTagsTests(BackendFixture backend) : base(backend) { }
 
         static string Popup => App.Text("PopUp/Head") + ": " + App.Text("PopUp/Body");
 
@@ -146,7 +131,7 @@ namespace Tests
             Host.Frames(1, 5);
             var groups = App.Utility.Groups;
             Assert.True(App.Until(() => App.Utility.Themes.MyThemes().Any(t => t.code == "spieltagElbe")
-                                        && log.ToString().Contains("Invalid Group with code 6")));
+                                        && Output.Contains("Invalid Group with code 6")));
             Assert.Equal(("Sportverein Elbe", "spieltagElbe"), (groups.GetGroup(4).name, groups.GetGroup(4).clusters.Single().code));
             Assert.Equal(("Bibliothek", "ABCDEFGH"), (groups.GetGroup(6).name, groups.GetGroup(6).token));
         }
@@ -176,7 +161,7 @@ namespace Tests
             Host.Execute("click \"Alter/Tags/Inactive/bis 29\"");
             Host.Execute("click InitUserTags/Next");
             Assert.Equal("001-Loading, 008", App.Scenes);
-            Assert.True(App.Until(() => log.ToString().Contains("Successful received updates for User " + App.Utility.User.UserId)));
+            Assert.True(App.Until(() => Output.Contains("Successful received updates for User " + App.Utility.User.UserId)));
             Assert.Equal(new[] { 11, 3 }, App.Utility.User.Tags);
         }
 

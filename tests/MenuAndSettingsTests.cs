@@ -27,24 +27,11 @@ namespace Tests
 
     /// <summary>Menu, views, user settings "004", backend switch, error report by mail, notifications.</summary>
     [Collection("App")]
-    public class MenuAndSettingsTests : IDisposable
+    public class MenuAndSettingsTests : AppConsoleTests
     {
         const string Dev = "https://app1.backend.example/skBackend/api/v1", Live = "http://127.0.0.1:1/api";
-        readonly string url;
-        readonly StringWriter log = new StringWriter();
-        readonly TextWriter console = Console.Out;
 
-        public MenuAndSettingsTests(BackendFixture backend)
-        {
-            url = backend.Server.BaseUrl;
-            Console.SetOut(TextWriter.Synchronized(log));
-        }
-
-        public void Dispose()
-        {
-            Console.SetOut(console);
-            App.End();
-        }
+        public MenuAndSettingsTests(BackendFixture backend) : base(backend) { }
 
         static string T(string key) => MultilanguageManager.Instance.GetTextForKey(key);
         static string NavigationBar => App.Text("ApplicationController/NavigationBar/Main/TextBtn/Text");
@@ -78,8 +65,8 @@ namespace Tests
             Host.Execute("click ShareApp/Close");
             Menu("ABOUT");
             Menu("IMPRINT");
-            Assert.Contains("Application.OpenURL: " + T("ML_URL_FACTS"), log.ToString());
-            Assert.Contains("Application.OpenURL: " + T("ML_URL_IMPRINT"), log.ToString());
+            Assert.Contains("Application.OpenURL: " + T("ML_URL_FACTS"), Output);
+            Assert.Contains("Application.OpenURL: " + T("ML_URL_IMPRINT"), Output);
             Menu("HELP");
             Assert.Equal("Hilfe", App.Text("ApplicationController/HelpPopup/Text"));
             Host.Execute("click ApplicationController/HelpPopup/HideHelpPopUp");
@@ -93,7 +80,7 @@ namespace Tests
             Assert.True(App.Scenes == "001-Loading, 002" && Shown("EventView"));
             ApplicationController.Instance.helpPopup = null;
             ApplicationController.Instance.MenuBtnPressed((int)MenuAction.HELP);
-            Assert.Contains("ApplicationController: MenuBtnPressed failed", log.ToString());
+            Assert.Contains("ApplicationController: MenuBtnPressed failed", Output);
             Click("ML_POPUP_DONT_SEND"); // logged through the engine: error popup
 
             Send("ShowViewController 2");
@@ -296,7 +283,7 @@ namespace Tests
 
             new GameObject("ApplicationController").AddComponent<ApplicationController>().ShowAppBrowser(address, "Über a", urlAsTitle);
 
-            string opened = string.Concat(log.ToString().Split('\n').Where(line => line.Contains(".OpenURL: ")));
+            string opened = string.Concat(Output.Split('\n').Where(line => line.Contains(".OpenURL: ")));
             Assert.StartsWith(shown, opened);
             Assert.Equal(shown == "", opened == "");
         }

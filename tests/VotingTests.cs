@@ -18,27 +18,12 @@ namespace Tests
 {
     /// <summary>Issue 6: show a theme, vote with the emoji, see the results, share; through the host's main scene.</summary>
     [Collection("App")]
-    public class VotingTests : IDisposable
+    public class VotingTests : AppConsoleTests
     {
         static readonly Vector2 Size = new Vector2(0, 600); // one drag step: 600 * 0.35 / 6 = 35
-        readonly string url;
-        readonly TextWriter console = Console.Out;
-        readonly StringWriter output = new StringWriter();
-        readonly TextWriter synced;
 
-        public VotingTests(BackendFixture backend)
-        {
-            url = backend.Server.BaseUrl;
-            Console.SetOut(synced = TextWriter.Synchronized(output));
-        }
+        public VotingTests(BackendFixture backend) : base(backend) { }
 
-        public void Dispose()
-        {
-            Console.SetOut(console);
-            App.End();
-        }
-
-        string Output { get { lock (synced) return output.ToString(); } }
         static ApplicationController Controller => Object.FindObjectOfType<ApplicationController>();
         static Emoji Emoji => GameObject.Find("Emoji").GetComponent<Emoji>();
         static string NavigationBar => App.Text("NavigationBar/Main/TextBtn/Text");
