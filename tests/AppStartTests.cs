@@ -188,7 +188,13 @@ namespace Tests
         [Fact]
         public void StartedAsTheTrayStartsIt_OpensTheCodesThemeOnce_WithANewGroup_OnceTheGroupHasLoaded()
         {
-            App.Install(url);
+            // A first start whose -group is the conf.ini group, already loading: the code stays the start theme.
+            App.Fresh(url, null, "-group", "7-NBTK11OK", "-code", "buergerforumNord");
+            Assert.True(App.Until(() => App.Scenes.EndsWith("009-InitGroups") && App.Utility.Groups.GetGroup(7) != null));
+            Host.Execute("click HowTo/Done");
+            Assert.True(App.Until(() => App.Text("EventView/Name") == "Bürgerforum Nord"));
+            Host.Execute("quit");
+
             App.Restart("-code", "klimaBerlin");
 
             Assert.True(App.Until(() => NavigationBar == "KLIMA BERLIN"));

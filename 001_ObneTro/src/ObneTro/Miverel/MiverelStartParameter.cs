@@ -9,7 +9,8 @@ namespace ObneTro.Miverel
     /// <summary>
     /// The app's start parameters (command line or deep link): "code" opens that theme after
     /// start, "group" loads that group. A theme of a group not yet known opens once the group has
-    /// loaded, since only then does the backend key cover it.
+    /// loaded, since only then does the backend key cover it; when no request for the group is
+    /// sent (e.g. the conf.ini group already loading), the code stays the start theme.
     /// </summary>
     public static class MiverelStartParameter
     {
@@ -33,8 +34,10 @@ namespace ObneTro.Miverel
                     ApplicationUtility.Instance.Groups.LoadGroup(group);
                     return;
                 }
-                ApplicationUtility.Instance.Settings.StartTheme = null;
-                ApplicationUtility.Instance.Groups.LoadGroup(group, (success, token, name, error) => OpenTheme(code, token));
+                if (ApplicationUtility.Instance.Groups.LoadGroup(group, (success, token, name, error) => OpenTheme(code, token)))
+                {
+                    ApplicationUtility.Instance.Settings.StartTheme = null;
+                }
             }
         }
 
