@@ -74,7 +74,10 @@ namespace Tests
         [Fact]
         public void ThemeComesWithETagAndNotModifiedKeepsTheStoredOne()
         {
+            var changes = new Changes();
+            app.Themes.Subscribe(changes);
             Theme theme = LoadTheme("klimaBerlin");
+            Assert.Equal(1, changes.count); // a new theme tells the lists
             Assert.Equal("Klima Berlin", theme.name);
             Assert.Equal(52.52f, theme.latitude);
             Assert.Equal(3, theme.imageId);
@@ -82,8 +85,7 @@ namespace Tests
 
             app.Themes.AddThemeToMy("klimaBerlin");
             app.Themes.AddThemeToMy("mensaElbtal");
-            var changes = new Changes();
-            app.Themes.Subscribe(changes);
+            changes.count = 0;
             app.Themes.UpdateThemes();
             Until(() => changes.count > 0);
 
@@ -110,6 +112,19 @@ namespace Tests
                 found = ThemeList.CreateThemeListToThemeList(response, header["eTag"]).Themes);
             Until(() => found != null);
             Assert.Equal(new[] { "stadtfestDresden" }, found);
+
+            // Texts and tags go out whole, reserved characters such as '&' included.
+            found = null;
+            SKBackendAPI.Instance.GetClusterSearch(-1, "Stimmung & Musik", (id, code, response, header) =>
+                found = ThemeList.CreateThemeListToThemeList(response, header["eTag"]).Themes);
+            Until(() => found != null);
+            Assert.Equal(new[] { "stadtfestDresden" }, found);
+            var tag = new GameObject("Tag").AddComponent<TagGameObj>();
+            tag.tagName = "essen & trinken";
+            string tagged = null;
+            SKBackendAPI.Instance.GetClusterSearchTag(-1, new[] { tag }, (id, code, response, header) => tagged = response);
+            Until(() => tagged != null);
+            Assert.Contains("\"clusterCodes\":[\"stadtfestDresden\"]", tagged);
         }
 
         void Vote(Theme theme, MoodValue mood)

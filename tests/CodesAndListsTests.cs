@@ -208,6 +208,14 @@ namespace Tests
             Assert.Equal(new[] { "hafenHamburg" }, state.my.Themes);
             Assert.Equal(new[] { "miverelGlobal", "klimaBerlin" }, state.current.Themes);
             Assert.Equal(new[] { "hafenHamburg" }, Rows("ThemesView"));
+
+            // Without the backend every stored theme stays, and so do the lists.
+            App.Utility.Backend.UpdateExternalUrl($"http://127.0.0.1:{TestEnvironment.FreePort()}/skBackend/api/v1");
+            int from = Output.Length;
+            themes.UpdateThemes();
+            Assert.True(App.Until(() => Output.IndexOf("Override all themes.", from) >= 0));
+            Assert.Equal(new[] { "hafenHamburg", "klimaBerlin", "miverelGlobal" }, state.themes.Select(t => t.code));
+            Assert.Equal(new[] { "miverelGlobal", "klimaBerlin" }, state.current.Themes);
         }
     }
 }

@@ -58,6 +58,8 @@ namespace Tests
             Assert.Equal("1TQK9OU8", App.Utility.Groups.GetGroup(2).token);
             Assert.Null(GameObject.Find("InitGroups/Skip"));
             Assert.NotNull(GameObject.Find("InitGroups/Next"));
+            Host.Execute("click PopUp/Weiter");
+            Assert.Equal("001-Loading, 008, 011-InitUserTags", App.Scenes);
         }
 
         [Theory]

@@ -68,6 +68,11 @@ namespace Tests
             move.Toogle();
             Frames(40);
             Assert.Equal(duration == 0 ? 540 : 0, move.transform.position.x, 2);
+            move.Toogle();
+            Frames(5);
+            move.StartMoving(duration == 0 ? 1 : 0); // a new target while the move runs
+            Frames(40);
+            Assert.Equal(duration == 0 ? 540 : 0, move.transform.position.x, 2);
         }
 
         [Theory, InlineData(typeof(RotateAroundX), 0), InlineData(typeof(RotateAroundY), 1), InlineData(typeof(RotateAroundZ), 2)]
@@ -88,6 +93,11 @@ namespace Tests
             Frames(1);
             Assert.Equal(120f, angles()[axis], 3);
             Assert.Equal(120f, angles()[0] + angles()[1] + angles()[2], 3); // the other axes stay 0
+            rotation.StartRotation(1, -90); // back, over 1 s as well
+            Frames(25);
+            Assert.Equal(75f, angles()[axis], 2);
+            Frames(40);
+            Assert.Equal(30f, angles()[axis], 3);
         }
 
         [Fact]
@@ -115,6 +125,9 @@ namespace Tests
             Assert.Equal(new Vector3(90, 45, 35), angles());
             Frames(100);
             Assert.Equal(new Vector3(90, 45, 40), angles());
+            rotation.StartRotation(2, new Vector3(0, 0, -10)); // back, 10 degrees in 2 s
+            Frames(50);
+            Assert.Equal(new Vector3(90, 45, 35), angles());
         }
 
         [Fact]
@@ -267,11 +280,22 @@ namespace Tests
                 Assert.Equal(("7-AB", 53.5f), (AppConfig.Instance.Group, AppConfig.Instance.Latitude));
                 // The first read wrote back each key as read, in the tray's shape.
                 Assert.Equal(sent, JsonConvert.SerializeObject(JsonConvert.DeserializeObject<TrayConfig>(File.ReadAllText(file))));
+
+                File.WriteAllText(file, ""); // as an interrupted write leaves it: the defaults, written back
+                instance.SetValue(null, null);
+                Assert.Equal(5400, AppConfig.Instance.Timeout);
+                Assert.Contains("\"Timeout\":5400", File.ReadAllText(file));
+                instance.SetValue(null, null);
+                path.SetValue(null, null);
+                Application.platform = RuntimePlatform.Android;
+                AppConfig.Save(); // a phone keeps no file
+                Assert.Null(path.GetValue(null));
             }
             finally
             {
                 path.SetValue(null, null);
                 instance.SetValue(null, null);
+                Application.platform = RuntimePlatform.WindowsPlayer;
             }
         }
     }

@@ -214,6 +214,10 @@ namespace Tests
                 Assert.Equal(conf["NewsUrl"], rewritten["NewsUrl"]);
                 Start(rewritten);
 
+                string logFile = Path.Combine(App.Utility.General.DataPath, "log.txt");
+                using (File.Open(logFile, FileMode.OpenOrCreate, FileAccess.Read, FileShare.None))
+                    Debug.LogException(new InvalidOperationException("log file locked")); // no write, no report
+                Assert.Null(App.Text("PopUp/Head"));
                 Debug.LogException(new InvalidOperationException("first failure"));
                 Assert.Equal(T("ML_APP_ERROR_HEADER"), App.Text("PopUp/Head"));
                 Click("ML_POPUP_DONT_SEND");
@@ -224,12 +228,16 @@ namespace Tests
                 Assert.True(App.Until(() => smtp.Messages.Count == 1));
                 foreach (string part in new[] { "Subject: InvalidOperationException: second failure", "Tests.Failing.Start", "Platform: WindowsPlayer", "filename=log.txt" })
                     Assert.Contains(part, smtp.Messages[0]);
+                Debug.LogException(new InvalidOperationException("third\nfailure"));
+                Click("ML_POPUP_SEND");
+                Assert.True(App.Until(() => smtp.Messages.Count == 2));
+                Assert.Contains("Subject: InvalidOperationException: third failure", smtp.Messages[1]);
 
                 Host.Execute("send DevelopmentComponent SendLogs");
                 Click("ML_POPUP_SEND");
-                Assert.True(App.Until(() => smtp.Messages.Count == 2));
-                Assert.Contains("Subject: manuel debug logfile", smtp.Messages[1]);
-                Assert.Contains("filename=ApplicationState.jer", smtp.Messages[1]);
+                Assert.True(App.Until(() => smtp.Messages.Count == 3));
+                Assert.Contains("Subject: manuel debug logfile", smtp.Messages[2]);
+                Assert.Contains("filename=ApplicationState.jer", smtp.Messages[2]);
             }
         }
 

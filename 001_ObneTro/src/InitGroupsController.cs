@@ -107,7 +107,7 @@ public class InitGroupsController : SceneController, global::ObneTro.Miverel.App
             Head = MultilanguageManager.Instance.GetTextForKey("ML_GROUPS_SUCCESS_HEADER"),
             Body = MultilanguageManager.Instance.GetTextForKey("ML_GROUPS_SUCCESS") + " " + groupname
         };
-        dialog.AddAction(MultilanguageManager.Instance.GetTextForKey("ML_POPUP_NEXT"), Skip);
+        dialog.AddAction(MultilanguageManager.Instance.GetTextForKey("ML_POPUP_NEXT"), Next);
         dialog.Show();
     }
 

@@ -180,6 +180,16 @@ namespace MiverelApplication.Utility
         public void OnAfterDeserialize()
         {
             applicationState = applicationStateInspector;
+
+            // As after Load, the utilities are rebuilt so they edit the state that Save writes.
+            User = new UserUtility(applicationState);
+            Themes = new ThemesUtility(applicationState);
+            Moods = new MoodsUtility(applicationState);
+            Groups = new GroupsUtility(applicationState);
+            General = new GeneralUtility(applicationState);
+            Evaluations = new EvaluationUtility(applicationState);
+            Backend = new BackendUtility(applicationState);
+            Settings = new Settings.SettingsUtility(applicationState);
         }
     }
 }

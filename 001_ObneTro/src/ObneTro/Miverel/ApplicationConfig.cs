@@ -53,8 +53,9 @@ namespace ObneTro.Miverel
                 }
 
                 // instance must be assigned before Save, because Save reads Instance again. The
-                // first access writes the loaded or default values back to disk.
-                instance = Load();
+                // first access writes the loaded or default values back to disk; an empty file
+                // gives the defaults.
+                instance = Load() ?? new ApplicationConfig();
                 Save();
                 return instance;
             }
@@ -75,6 +76,13 @@ namespace ObneTro.Miverel
 
         public static void Save()
         {
+            // Reading Instance fixes the desktop path; on iOS and Android no file is written.
+            ApplicationConfig config = Instance;
+            if (string.IsNullOrEmpty(path))
+            {
+                return;
+            }
+
             if (!File.Exists(path))
             {
                 // The folder is created on first save so CreateText can write the file.
@@ -83,7 +91,7 @@ namespace ObneTro.Miverel
 
             using (StreamWriter writer = File.CreateText(path))
             {
-                new JsonSerializer().Serialize(writer, Instance);
+                new JsonSerializer().Serialize(writer, config);
             }
         }
     }

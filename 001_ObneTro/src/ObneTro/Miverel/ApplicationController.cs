@@ -109,7 +109,7 @@ namespace ObneTro.Miverel
             }
             else if (start == StartView.SEARCH)
             {
-                ShowViewController(3, 1);
+                ShowViewController(3, 0);
             }
             else
             {

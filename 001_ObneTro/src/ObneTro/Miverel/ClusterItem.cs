@@ -105,9 +105,9 @@ namespace ObneTro.Miverel {
     }
 
     void ImageLoadedCallback(string clusterCode, int id, Sprite image) {
-      // A late callback for an image this item no longer shows is dropped, since pooled items are
-      // reused. The code is the first requester's, so every row waiting for the id takes it.
-      if (imageObj == null || imageId != id) {
+      // A late callback for a code this item no longer shows is dropped, since pooled items are
+      // reused.
+      if (imageObj == null || identifier != clusterCode) {
         return;
       }
       SetImage(image);

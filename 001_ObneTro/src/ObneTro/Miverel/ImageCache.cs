@@ -58,14 +58,14 @@ namespace ObneTro.Miverel
                 }
 
                 ImageRequest imageRequest = new ImageRequest();
-                // A second request for an id already waiting only adds its callback and returns
-                // null, so one load serves every caller.
+                // A second request for an id already waiting only adds its callback, which keeps
+                // its own cluster code, and returns null, so one load serves every caller.
                 if (requests.Find(x => x.imageId == id) != null)
                 {
 
                     Logging.Log("ImageCache: Image with id " + id + " already requested, just adding additional callback.");
 
-                    requests.Find(x => x.imageId == id).callback.Add(callback);
+                    requests.Find(x => x.imageId == id).callback.Add((code, imageId, sprite) => callback(clusterCode, imageId, sprite));
                     return null;
                 }
                 imageRequest.callback.Add(callback);
@@ -198,6 +198,7 @@ namespace ObneTro.Miverel
 
             byte[] bytes;
             bytes = www.bytes;
+            www.Dispose();
 
             // The 16x16 size is temporary, because LoadImage resizes the texture to the decoded
             // image.

@@ -119,7 +119,7 @@ namespace ObneTro.Miverel
         public void GetClusterSearch(int requestIdentifier, string searchString, Action<int, HttpStatusCode, string, WebHeaderCollection> callback)
         {
             Logging.Log("SKBackenAPI: Request search information for string: " + searchString);
-            string url = GetReadURL() + CLUSTER_SEARCH + "?searchString=" + searchString + "&" + GetDefaultParameter();
+            string url = GetReadURL() + CLUSTER_SEARCH + "?searchString=" + Uri.EscapeDataString(searchString) + "&" + GetDefaultParameter();
 
             WebService.Instance.Start(url, RestRequest.GET, "application/json", GetKey(), "", null, null, callback, requestIdentifier);
         }
@@ -132,9 +132,9 @@ namespace ObneTro.Miverel
             //Add tags to searchstring
             foreach (TagGameObj tag in tags)
             {
-                // Each tag adds "tag=name&". The trailing '&' joins onto the default parameters,
-                // e.g. "tag=a&tag=b&appId=...".
-                parameter += "tag=" + tag.tagName + "&";
+                // Each tag adds "tag=name&" with the name escaped. The trailing '&' joins onto the
+                // default parameters, e.g. "tag=a&tag=b&appId=...".
+                parameter += "tag=" + Uri.EscapeDataString(tag.tagName) + "&";
             }
 
             Logging.Log("SKBackenAPI: Request tag search for tags: " + parameter);
@@ -147,7 +147,7 @@ namespace ObneTro.Miverel
         {
             // Coordinates are formatted with the current culture and rely on the '.' separator set
             // in Instance.
-            string url = GetReadURL() + CLUSTER_LOCATION + "?" + GetDefaultParameter() + "&latitude=" + latitude + "&longitude=" + longitude;
+            string url = GetReadURL() + CLUSTER_LOCATION + "?" + GetDefaultParameter() + "&latitude=" + latitude + "&longitude=" + longitude + "&maxDistance=" + maxDistance;
 
             WebService.Instance.Start(url, RestRequest.GET, "application/json", GetKey(), "", header, null, callback, requestIdentifier);
         }
@@ -156,7 +156,7 @@ namespace ObneTro.Miverel
         {
             string url = GetReadURL() + CLUSTER_LOCATION_CODES + "?" + GetDefaultParameter();
             // Each coordinate is appended only when given. With both null, the URL carries only
-            // the default parameters.
+            // the default parameters and the distance.
             if (latitude != null)
             {
                 url += string.Format("&latitude={0}", latitude);
@@ -166,6 +166,8 @@ namespace ObneTro.Miverel
             {
                 url += string.Format("&longitude={0}", longitude);
             }
+
+            url += string.Format("&maxDistance={0}", maxDistance);
 
             WebService.Instance.Start(url, RestRequest.GET, "application/json", GetKey(), "", header, null, callback, requestIdentifier);
         }

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
@@ -20,7 +19,7 @@ namespace ObneTro.Miverel.Controller
         public void Search(string text)
         {
             Logging.Log("SearchController: Search for " + text + ".");
-            SKBackendAPI.Instance.GetClusterSearch(-1, Uri.EscapeDataString(text), SearchCallback);
+            SKBackendAPI.Instance.GetClusterSearch(-1, text, SearchCallback);
         }
 
         private void SearchCallback(int id, HttpStatusCode code, string response, WebHeaderCollection header)

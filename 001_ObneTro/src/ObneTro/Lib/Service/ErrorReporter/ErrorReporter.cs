@@ -132,8 +132,8 @@ namespace ObneTro.Lib.Service.ErrorReporter
         /// <param name="debug">If debug=true the debug log files will be sent instead of the production log files.</param>
         private static void SendErrorLogs(string condition, string stacktrace, bool debug = false)
         {
-            // The subject is the raw condition text.
-            string subject = condition;
+            // The subject is the condition text on one line, as a mail subject takes no line breaks.
+            string subject = condition?.Replace("\r", "").Replace("\n", " ");
             string body = SetupBody(condition, stacktrace);
             lastSend = Util.GetUnixTime();
 

@@ -101,12 +101,13 @@ namespace ObneTro.Lib.Service.Mail
 
             //Send it
             ServicePointManager.ServerCertificateValidationCallback = (s, certificate, chain, sslPolicyErrors) => sslPolicyErrors == SslPolicyErrors.None;
-            // Attachments keep their files open until they are disposed, so the message and its
-            // attachments are disposed once SendCompleted fires.
+            // Attachments keep their files open until they are disposed, so the message, its
+            // attachments and the client are disposed once SendCompleted fires.
             smtpClient.SendCompleted += (s, o) =>
             {
                 mailMessage.Attachments.Dispose();
                 mailMessage.Dispose();
+                smtpClient.Dispose();
             };
 
             // SendAsync returns at once, and its outcome is reported only through SendCompleted.
@@ -117,7 +118,12 @@ namespace ObneTro.Lib.Service.Mail
             }
             else
             {
-                smtpClient.Send(mailMessage);
+                // SendCompleted fires only for SendAsync, so a synchronous send disposes here.
+                using (smtpClient)
+                using (mailMessage)
+                {
+                    smtpClient.Send(mailMessage);
+                }
             }
         }
 
@@ -189,6 +195,8 @@ namespace ObneTro.Lib.Service.Mail
             {
                 Logging.LogError("MailService: Creating Mail failed.");
                 Logging.LogException(e);
+                mail?.Dispose();
+                return null;
             }
             return mail;
         }

@@ -32,8 +32,8 @@ namespace ObneTro.Lib.Service.Scripts
         private WebCamTexture camTexture;
         /// <summary>
         /// Update starts a decode thread only while this is null and scanning is on. StopScan
-        /// clears it and sets scan to false, so the old loop exits and the next StartScan gets a
-        /// fresh thread.
+        /// clears it and sets scan to false, so the old loop exits, also when scanning starts
+        /// again before it looks, and the next StartScan gets a fresh thread.
         /// </summary>
         private Thread qrThread;
 
@@ -43,6 +43,7 @@ namespace ObneTro.Lib.Service.Scripts
         /// </summary>
         private Color32[] camTex;
         private int width, height;
+        private readonly object frameLock = new object();
 
         /// <summary>
         /// Set on application quit; it ends the decode loop even while scanning is still switched
@@ -103,11 +104,14 @@ namespace ObneTro.Lib.Service.Scripts
                 if (camTexture != null && camTexture.isPlaying)
                 {
                     //...get the camera pixel images...
-                    camTex = camTexture.GetPixels32();
                     // Pixels are copied only while the texture is playing; otherwise the decoder
-                    // keeps working on the last copied frame.
-                    height = camTexture.height;
-                    width = camTexture.width;
+                    // keeps working on the last copied frame. The lock keeps frame and size together.
+                    lock (frameLock)
+                    {
+                        camTex = camTexture.GetPixels32();
+                        height = camTexture.height;
+                        width = camTexture.width;
+                    }
                 }
 
                 //Start the decode thread, if there isn't already one running
@@ -132,8 +136,9 @@ namespace ObneTro.Lib.Service.Scripts
                             result = null;
                         }
                     }
-                    catch
+                    catch (System.Exception ex)
                     {
+                        Debug.Log(ex);
                         result = null;
                     }
 
@@ -201,7 +206,7 @@ namespace ObneTro.Lib.Service.Scripts
             while (true)
             {
                 //...and the application don't quit...
-                if (isQuit || !scan)
+                if (isQuit || !scan || qrThread != Thread.CurrentThread)
                 {
                     break;
                 }
@@ -209,7 +214,13 @@ namespace ObneTro.Lib.Service.Scripts
                 //...decode the image.
                 try
                 {
-                    Result codeResult = barcodeReader.Decode(camTex, width, height);
+                    Color32[] frame;
+                    int frameWidth, frameHeight;
+                    lock (frameLock)
+                    {
+                        (frame, frameWidth, frameHeight) = (camTex, width, height);
+                    }
+                    Result codeResult = barcodeReader.Decode(frame, frameWidth, frameHeight);
                     if (codeResult != null)
                     {
                         // The texts "000" and "0000" are never reported; the loop keeps scanning.
@@ -217,16 +228,16 @@ namespace ObneTro.Lib.Service.Scripts
                         {
                             codeResult = null;
                         }
-                        else
+                        else if (qrThread == Thread.CurrentThread)
                         {
                             result = codeResult.Text;
                         }
                     }
-
-                    // Sleep a little bit and set the signal to get the next frame, 200ms
-                    Thread.Sleep(200);
                 }
                 catch (System.Exception ex) { Debug.Log(ex); }
+
+                // Sleep a little bit and set the signal to get the next frame, 200ms
+                Thread.Sleep(200);
             }
         }
 

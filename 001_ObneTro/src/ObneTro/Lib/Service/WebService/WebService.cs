@@ -164,6 +164,8 @@ namespace ObneTro.Lib.Service.WebService
 
 
                     state.webResponse = webEx.Response;
+                    // The error answer holds the connection until it is closed.
+                    webEx.Response?.Close();
                     state.statusCode = code;
                     state.errorMessage = webEx.Message;
                     state.isResponseCompleted = true;
@@ -191,16 +193,14 @@ namespace ObneTro.Lib.Service.WebService
                 state.statusCode = HttpStatusCode.ServiceUnavailable;
                 state.errorMessage = ex.Message;
                 state.isResponseCompleted = true;
-
-                Logging.LogException(ex);
             }
         }
 
         private void ScanTimeoutCallback(object state, bool timedOut)
         {
-            Logging.LogWarning("WebServiceRequest: Timeout!");
             if (timedOut)
             {
+                Logging.LogWarning("WebServiceRequest: Timeout!");
 
                 WebServiceRequest request = (WebServiceRequest)state;
                 Logging.LogWarning(String.Format("WebServiceRequest: TimeOut Details: with url {0} ", request.webRequest.RequestUri));

@@ -82,7 +82,10 @@ namespace ObneTro.Lib.Unity.Log {
             // it.
             DateTime time = DateTime.Now;
             Log newLog = new Log(time, condition, type);
-            log.Add(newLog);
+            // Logs come from any thread; the list is locked while it changes.
+            lock (log) {
+                log.Add(newLog);
+            }
         }
 
         /// <summary>
@@ -95,14 +98,21 @@ namespace ObneTro.Lib.Unity.Log {
                 return;
             }
 
-            // Skips the call while a write is running; the flag is cleared only at the end of
-            // Write.
-            if (writingInProgress) {
-                return;
-            }
+            // Skips the call while a write is running; the flag is cleared at the end of Write, or
+            // when Write stops early or fails.
+            lock (log) {
+                if (writingInProgress) {
+                    return;
+                }
 
-            writingInProgress = true;
-            Write(callback);
+                writingInProgress = true;
+            }
+            try {
+                Write(callback);
+            } catch {
+                writingInProgress = false;
+                throw;
+            }
         }
 
         /// <summary>
@@ -113,8 +123,8 @@ namespace ObneTro.Lib.Unity.Log {
         /// Reducing log file size when get to maximum
         /// </summary>
         private void ReduceLogSize() {
-            // Keeps the newest lines by copying from the last line backwards until the temp file
-            // reaches 524288 - 150000 = 374288 bytes, so the kept lines end up newest first.
+            // Keeps the newest lines, counting back from the last line until they reach
+            // 524288 - 150000 = 374288 bytes, and writes them in their order.
             string tempPath = System.IO.Path.Combine(folderPath, "tmp-log.txt");
             List<string> fileLog = File.ReadAllLines(path).ToList();
 
@@ -125,8 +135,10 @@ namespace ObneTro.Lib.Unity.Log {
                 int index = fileLog.Count - 1;
                 long tempFileSize = 0;
                 while (tempFileSize < maxFileSize - 150000) {
-                    streamWriter.WriteLine(fileLog[index--]);
-                    tempFileSize = streamWriter.BaseStream.Length;
+                    tempFileSize += streamWriter.Encoding.GetByteCount(fileLog[index--] + streamWriter.NewLine);
+                }
+                foreach (string line in fileLog.Skip(index + 1)) {
+                    streamWriter.WriteLine(line);
                 }
             }
             // The old file is deleted first because File.Move throws when the destination exists.
@@ -141,14 +153,18 @@ namespace ObneTro.Lib.Unity.Log {
             }
 
             if (FileIO.IsFileLocked(fi)) {
+                writingInProgress = false;
                 return;
             }
 
             // Entries are copied and the list is cleared before writing, so entries added during
             // the write wait for the next call.
-            List<Log> fileLog = log.Select((item) => { return new Log(item.time, item.condition, item.type); }).ToList();
+            List<Log> fileLog;
+            lock (log) {
+                fileLog = log.Select((item) => { return new Log(item.time, item.condition, item.type); }).ToList();
 
-            log.Clear();
+                log.Clear();
+            }
 
             using (var streamWriter = new StreamWriter(path, true)) {
                 foreach (Log item in fileLog) {

@@ -320,8 +320,7 @@ namespace ObneTro.Miverel.Application.Utility
 
         /// <summary>
         /// An existing theme with the same code is replaced by the result of its Update with the
-        /// new one. Only that path notifies; adding a new theme never notifies here, so callers
-        /// adding new themes rely on a later notification.
+        /// new one; a new theme is added. Both notify unless notify is false.
         /// </summary>
         public void AddTheme(Theme theme, bool notify = true)
         {
@@ -341,6 +340,11 @@ namespace ObneTro.Miverel.Application.Utility
             {
                 themes.themes.Add(theme);
                 Log.Logging.Log(typeof(ThemesState).Name, "The theme '" + theme.name + "' with the code '" + theme.code + "' was added successful.");
+
+                if (notify)
+                {
+                    NotifyObservers();
+                }
             }
         }
 
@@ -473,12 +477,16 @@ namespace ObneTro.Miverel.Application.Utility
                 
                 loadedThemes.Add(theme);
             }
-            else if (code == System.Net.HttpStatusCode.NotModified)
+            else if (code == System.Net.HttpStatusCode.NotModified || (int)code >= 500)
             {
-                // Not Modified reuses the locally stored theme; any other non-OK status leaves
-                // that theme out of the result, which ReplaceThemes would then drop from the
-                // catalogue.
-                loadedThemes.Add(MonoBehaviorSingleton<MiverelApplication.Utility.ApplicationUtility>.Instance.Themes.GetTheme(p.Value));
+                // Not Modified, a server or a network error reuse the locally stored theme, if
+                // there is one; any other non-OK status leaves that theme out of the result, which
+                // ReplaceThemes would then drop from the catalogue.
+                Theme localTheme = MonoBehaviorSingleton<MiverelApplication.Utility.ApplicationUtility>.Instance.Themes.GetTheme(p.Value);
+                if (localTheme != null)
+                {
+                    loadedThemes.Add(localTheme);
+                }
             }
 
             loadingList.RemoveAt(0);

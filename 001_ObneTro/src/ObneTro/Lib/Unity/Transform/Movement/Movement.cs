@@ -91,6 +91,8 @@ namespace ObneTro.Lib.Unity.Transform.Movement
             }
 
             //Start the move task for the provided time by the MovingPopUp component.
+            //A new target during a running move takes its own offset from the current position.
+            offset = Vector2.zero;
             currentPosition = index;
             moveTo = index;
         }

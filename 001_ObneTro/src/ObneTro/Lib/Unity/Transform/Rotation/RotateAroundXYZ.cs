@@ -67,7 +67,7 @@ namespace ObneTro.Lib.Unity.Transform.Rotation
                 // axis moves per step. With 360 each at speed 1, the whole turn takes 3 seconds.
                 // The last step of an axis is clamped to what remains, so it ends exactly on the
                 // amount.
-                if (degree.x > updateSpeed.x)
+                if (Mathf.Abs(degree.x) > Mathf.Abs(updateSpeed.x))
                 {
                     degree.x -= updateSpeed.x;
                 }
@@ -82,7 +82,7 @@ namespace ObneTro.Lib.Unity.Transform.Rotation
             }
             else if (degree.y != 0)
             {
-                if (degree.y > updateSpeed.y)
+                if (Mathf.Abs(degree.y) > Mathf.Abs(updateSpeed.y))
                 {
                     degree.y -= updateSpeed.y;
                 }
@@ -97,7 +97,7 @@ namespace ObneTro.Lib.Unity.Transform.Rotation
             }
             else
             {
-                if (degree.z > updateSpeed.z)
+                if (Mathf.Abs(degree.z) > Mathf.Abs(updateSpeed.z))
                 {
                     degree.z -= updateSpeed.z;
                 }

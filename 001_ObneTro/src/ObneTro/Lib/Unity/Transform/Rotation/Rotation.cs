@@ -53,8 +53,9 @@ namespace ObneTro.Lib.Unity.Transform.Rotation
             //Calculate remaining degree and update speed
             float updateSpeed = totalDegree * Time.deltaTime / currentDuration;
             // For example, 90 degrees over 2 seconds with a 0.02 second step gives 0.9 degrees per
-            // step for 100 steps. The last step is clamped so the total is exact.
-            if (remainingDegree > updateSpeed)
+            // step for 100 steps. The last step is clamped so the total is exact; a negative
+            // degree turns back the same way.
+            if (Mathf.Abs(remainingDegree) > Mathf.Abs(updateSpeed))
             {
                 remainingDegree -= updateSpeed;
             }
@@ -90,7 +91,7 @@ namespace ObneTro.Lib.Unity.Transform.Rotation
         }
 
         /// <summary>
-        /// A duration of zero gives an infinite step, so a positive degree is applied at once. The
+        /// A duration of zero gives an infinite step, so the degree is applied at once. The
         /// inspector fields are left unchanged.
         /// </summary>
         public void StartRotation(float duration, float degree)
