@@ -123,6 +123,16 @@ namespace Tests
             Item("Abstimmen").PerformClick();
             Item("Abstimmen").PerformClick();
             Assert.Equal(Nord[0], config.LastCluster);
+
+            // A running instance that ignores the request to close does not hold the tray up.
+            var ignoring = new ProcessStartInfo("sh", "-c \"trap '' TERM; echo on; while :; do sleep 1; done\"") { UseShellExecute = false, RedirectStandardOutput = true };
+            using (var running = Process.Start(ignoring))
+            {
+                running.StandardOutput.ReadLine();
+                var closing = System.Threading.Tasks.Task.Run(() => Util.CloseProcess(running));
+                Assert.True(closing.Wait(20000));
+                Assert.True(running.HasExited);
+            }
         }
 
         [Theory]

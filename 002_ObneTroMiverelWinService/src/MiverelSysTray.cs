@@ -143,10 +143,11 @@ namespace ObneTro.Miverel.WinService
             // Close running processes
             Process[] processes = Util.GetMiverelAppProcesses();
             // Waits for each running instance to exit after asking it to close its main window; an
-            // instance that ignores the request blocks here.
+            // instance that ignores the request is ended after a while.
             foreach (Process process in processes)
             {
                 Util.CloseProcess(process);
+                process.Dispose();
             }
 
             // The same Process object is reused; only its arguments change between starts.
@@ -159,7 +160,7 @@ namespace ObneTro.Miverel.WinService
             try
             {
                 _miverelProcess.Start();
-                SetForegroundWindow(_miverelProcess.Handle);
+                SetForegroundWindow(_miverelProcess.MainWindowHandle);
             }catch { }
 
             // Refreshes clusters after opening, which also saves the updated Lastvote and

@@ -116,8 +116,9 @@ namespace ObneTro.Miverel.WinService
         {
             if (process == null) return;
 
+            // An instance without a window, or one that ignores the request, is ended after 5 s.
             process.CloseMainWindow();
-            process.WaitForExit();
+            if (!process.WaitForExit(5000)) KillProcess(process);
         }
 
         public static void KillProcess(Process process)
@@ -130,6 +131,8 @@ namespace ObneTro.Miverel.WinService
 
         public static Process CreateProcess(string name)
         {
+            if (name == null) return null;
+
             return new Process
             {
                 StartInfo = {FileName = name},
@@ -138,7 +141,7 @@ namespace ObneTro.Miverel.WinService
 
         public static void StartMiverelService()
         {
-            // A null path still creates a Process, so Start runs with no file name set.
+            // Without a path no Process is created, so nothing is started.
             Process p = CreateProcess(GetMiverelServicePath());
             p?.Start();
         }
