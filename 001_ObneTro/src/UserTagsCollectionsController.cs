@@ -19,7 +19,7 @@ public class UserTagsCollectionsController : MonoBehaviour
     public void Init(List<UserTagCollection> collections)
     {
         this.collections = collections.OrderBy(collection => collection.collection).ToList();
-        foreach (global::ObneTro.Miverel.UserTagCollection collection in collections)
+        foreach (global::ObneTro.Miverel.UserTagCollection collection in this.collections)
         {
             // Each collection gets its own copy of the template, and that copy is what IsValid and
             // GetActiveTags read later.

@@ -35,6 +35,7 @@ namespace ObneTro.Lib.Unity.Services {
         /// </summary>
         private Color32[] camTex;
         private int width, height;
+        private readonly object frameLock = new object();
         private bool isQuit;
         private bool scan;
 
@@ -85,13 +86,15 @@ namespace ObneTro.Lib.Unity.Services {
             if(cameraController != null) {
                 camTexture = cameraController.GetCameraImage();
                 if(camTexture != null && camTexture.isPlaying) {
-                    camTex = camTexture.GetPixels32();
-                    height = camTexture.height;
-                    width = camTexture.width;
+                    lock(frameLock) {
+                        camTex = camTexture.GetPixels32();
+                        height = camTexture.height;
+                        width = camTexture.width;
+                    }
                 }
 
                 // Only one decode thread runs at a time; StopScan drops the reference, and the old
-                // loop ends once scan is false.
+                // loop ends once scan is false or it is no longer the current thread.
                 if(qrThread == null && scan) {
                     Logging.Log("CodeScanner: Start asyncron scan");
                     qrThread = new Thread(DecodeQR);
@@ -108,7 +111,8 @@ namespace ObneTro.Lib.Unity.Services {
                             result = null;
                         }
                     }
-                    catch {
+                    catch(System.Exception ex) {
+                        Logging.LogException(ex);
                         result = null;
                     }
 
@@ -150,29 +154,34 @@ namespace ObneTro.Lib.Unity.Services {
             // decode the current frame
             while (true) {
                 // Checked once per pass, so a stop takes effect after the current decode and
-                // sleep.
-                if(isQuit || !scan) {
+                // sleep; a decode that ends after a stop delivers nothing.
+                if(isQuit || !scan || qrThread != Thread.CurrentThread) {
                     break;
                 }
 
                 try {
-                    var result = barcodeReader.Decode(camTex, width, height);
+                    Color32[] frame;
+                    int frameWidth, frameHeight;
+                    lock(frameLock) {
+                        (frame, frameWidth, frameHeight) = (camTex, width, height);
+                    }
+                    var result = barcodeReader.Decode(frame, frameWidth, frameHeight);
                     if(result != null) {
                         // The texts "000" and "0000" are discarded and scanning continues.
                         if(result.Text == "000" || result.Text == "0000") {
                             result = null;
                         }
-                        else {
+                        else if(qrThread == Thread.CurrentThread) {
                             this.result = result.Text;
                         }
                     }
-                    // Waits 200 ms between decodes, so there are at most about five attempts per
-                    // second.
-                    Thread.Sleep(200);
                 }
                 catch {
 
                 }
+                // Waits 200 ms between decodes, so there are at most about five attempts per
+                // second.
+                Thread.Sleep(200);
             }
         }
     }

@@ -46,10 +46,10 @@ namespace ObneTro.Lib.Utility.FileIO
 		public static void WriteStringToFileAsync(String filePath, String dataString, Action<Boolean> callback = null, Boolean overwrite = true)
 		{
 
-			Boolean success = WriteStringToFile(filePath, dataString, overwrite);
 			Thread thread = new Thread(
 				delegate ()
 				{
+					Boolean success = WriteStringToFile(filePath, dataString, overwrite);
 					callback?.Invoke(success);
 				}
 			);

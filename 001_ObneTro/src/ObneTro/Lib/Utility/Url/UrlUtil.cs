@@ -46,8 +46,9 @@ namespace ObneTro.Lib.Utility.Url
 
 			foreach (Match m in matches)
 			{
-				paramaters.Add(Uri.UnescapeDataString(m.Groups[2].Value),
-				   Uri.UnescapeDataString(m.Groups[3].Value));
+				// A repeated name keeps its last value.
+				paramaters[Uri.UnescapeDataString(m.Groups[2].Value)] =
+				   Uri.UnescapeDataString(m.Groups[3].Value);
 			}
 			return paramaters;
 		}

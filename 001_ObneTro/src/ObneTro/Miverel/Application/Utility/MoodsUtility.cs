@@ -192,7 +192,7 @@ namespace ObneTro.Miverel.Application.Utility
         }
 
         /// <summary>
-        /// Does not notify observers, unlike AddPendingMood.
+        /// Notifies observers, like AddPendingMood.
         /// </summary>
         private void RemovePendingMood(Mood mood)
         {
@@ -202,6 +202,8 @@ namespace ObneTro.Miverel.Application.Utility
             {
                 moods.sendPendingMoods.Remove(pendingMood);
             }
+
+            NotifyObservers();
         }
     }
 }
