@@ -229,8 +229,11 @@ namespace Tests
             if (File.Exists(file)) File.Delete(file);
 
             Sprite sprite = null;
+            string other = null;
             Assert.Null(ImageCache.Instance.RequestImage("miverelGlobal", 2, (code, id, s) => sprite = s));
-            Until(() => sprite != null);
+            Assert.Null(ImageCache.Instance.RequestImage("klimaBerlin", 2, (code, id, s) => other = code)); // another row, same image
+            Until(() => sprite != null && other != null);
+            Assert.Equal("klimaBerlin", other);
             Assert.Equal(32, sprite.texture.width);
             Assert.True(File.Exists(file));
         }

@@ -233,6 +233,10 @@ namespace Tests
                 Assert.True(App.Until(() => smtp.Messages.Count == 2));
                 Assert.Contains("Subject: InvalidOperationException: third failure", smtp.Messages[1]);
 
+                string stateFile = Path.Combine(App.Utility.General.DataPath, "ApplicationState.jer");
+                Host.Execute("send DevelopmentComponent SendLogs");
+                using (File.Open(stateFile, FileMode.OpenOrCreate, FileAccess.Read, FileShare.None))
+                    Click("ML_POPUP_SEND"); // an attachment that cannot be read: no mail without it
                 Host.Execute("send DevelopmentComponent SendLogs");
                 Click("ML_POPUP_SEND");
                 Assert.True(App.Until(() => smtp.Messages.Count == 3));
