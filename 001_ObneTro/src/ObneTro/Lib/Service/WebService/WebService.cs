@@ -193,6 +193,8 @@ namespace ObneTro.Lib.Service.WebService
                 state.statusCode = HttpStatusCode.ServiceUnavailable;
                 state.errorMessage = ex.Message;
                 state.isResponseCompleted = true;
+
+                Logging.LogException(ex);
             }
         }
 
