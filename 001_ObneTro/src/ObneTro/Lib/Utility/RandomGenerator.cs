@@ -11,7 +11,7 @@ namespace ObneTro.Lib.Utility
             string text = "";
             for (int i = 0; i < count; i++)
             {
-                text += GetRandomLetter().ToString();
+                text += GetRandomLetter();
             }
 
             return text;
@@ -27,14 +27,12 @@ namespace ObneTro.Lib.Utility
         public static char GetRandomLetter()
         {
             // 97 is 'a', so this yields a lowercase letter from a to z.
-            char random = Convert.ToChar(97 + RandomGenerator.random.Next(0, 26));
-            return random;
+            return Convert.ToChar(97 + random.Next(0, 26));
         }
 
         public static int GetRandomNumber()
         {
-            var randomNumber = random.Next(0, 10);
-            return randomNumber;
+            return random.Next(0, 10);
         }
     }
 }
