@@ -42,8 +42,6 @@ namespace ObneTro.Lib.Utility
             }
             try
             {
-                String paramValue = null;
-
                 String[] urlSplit = url.Split('?');
 
                 if (urlSplit.Length < 2)
@@ -57,16 +55,16 @@ namespace ObneTro.Lib.Utility
                 foreach (String s in parameterSplit)
                 {
 
-                    String[] tmp = s.Split('=');
+                    String[] keyValue = s.Split('=');
 
-                    if (tmp.Length == 2 && tmp[0].ToString() == parameterName)
+                    if (keyValue.Length == 2 && keyValue[0] == parameterName)
                     {
-                        return tmp[1];
+                        return keyValue[1];
                     }
                 }
 
                 Logging.LogWarning("Util: No Parameter with name " + parameterName + " found in Url: " + url);
-                return paramValue;
+                return null;
 
             }
             catch (Exception e)
@@ -121,9 +119,9 @@ namespace ObneTro.Lib.Utility
 
             String value = null;
             int index = 0;
-            foreach (var i in list)
+            foreach (var item in list)
             {
-                value += i.ToString();
+                value += item.ToString();
                 if (index != list.Count - 1)
                 {
                     value += ", ";
@@ -164,8 +162,7 @@ namespace ObneTro.Lib.Utility
                 return nextRequestedTime;
             }else{
                 Logging.Log("Util: Resquest is out of valid time, send it to the next possible time.");
-                double nextTime = 0;
-                nextTime = (DateTime.Now.AddDays(1).Date.AddHours(9)-DateTime.Now).TotalSeconds;
+                double nextTime = (DateTime.Now.AddDays(1).Date.AddHours(9)-DateTime.Now).TotalSeconds;
 
                 Logging.Log("Util: NextTime is "+ DateTime.Now.AddSeconds(nextTime).ToShortTimeString() + " at " + DateTime.Now.AddSeconds(nextTime).ToShortDateString());
 

@@ -43,7 +43,7 @@ namespace ObneTro.Lib.Service.AppUpdater
             {
                 if (!UpdateSteps())
                 {
-                    return new UpdateResult(UPDATE_STATUS_ERROR, GetType().Name + " has errors\n" + errorMessage);
+                    return new UpdateResult(UPDATE_STATUS_ERROR, GetType().Name + UPDATE_ERROR + "\n" + errorMessage);
                 }
                 return new UpdateResult(UPDATE_STATUS_INSTALLED, GetType().Name + UPDATE_SUCCESSFUL);
             }

@@ -52,11 +52,11 @@ namespace ObneTro.Lib.Service.ErrorReporter
         private static string[] filePathsDebug;
 
         /// <summary>
-        /// The helper values and flags.
+        /// Unix time of the last send attempt; it is only used for logging here.
         /// </summary>
         private static long lastSend;
         /// <summary>
-        /// Unix time of the last send attempt; it is only used for logging here.
+        /// The helper values and flags.
         /// </summary>
         private static bool init;
 
@@ -139,10 +139,10 @@ namespace ObneTro.Lib.Service.ErrorReporter
 
             Logging.Log(string.Format("ErrorReporter: Tried to send mail at {0}, debugLog: {1}", Util.FromUnixTime(lastSend), debug));
 
-            string[] filePaths = (debug) ? ErrorReporter.filePathsDebug : ErrorReporter.filePaths;
+            string[] attachmentPaths = (debug) ? ErrorReporter.filePathsDebug : ErrorReporter.filePaths;
             // SendMail sends asynchronously by default, so this returns before delivery, and the
             // result appears only in the MailService log.
-            MailService.SendMail(from, to, subject, body, filePaths);
+            MailService.SendMail(from, to, subject, body, attachmentPaths);
         }
 
         /// <summary>

@@ -103,7 +103,7 @@ namespace ObneTro.Lib.Service.WebService
             }
 
             IAsyncResult asyncResult = request.webRequest.BeginGetResponse(new AsyncCallback(RespCallback), request);
-            ThreadPool.RegisterWaitForSingleObject(asyncResult.AsyncWaitHandle, new WaitOrTimerCallback(ScanTimeoutCallback), request, TIMEOUT * 1000, true);
+            ThreadPool.RegisterWaitForSingleObject(asyncResult.AsyncWaitHandle, new WaitOrTimerCallback(TimeoutCallback), request, TIMEOUT * 1000, true);
             // The async result completes before RespCallback has filled the request, so wait for that.
             while (!request.isResponseCompleted)
             {
@@ -129,14 +129,11 @@ namespace ObneTro.Lib.Service.WebService
                         using (var stream = response.GetResponseStream())
                         {
 
-                            string data = string.Empty;
-
                             if (stream != null)
                             {
                                 using (var streamReader = new System.IO.StreamReader(stream))
                                 {
-                                    data = streamReader.ReadToEnd();
-                                    state.responseData = data;
+                                    state.responseData = streamReader.ReadToEnd();
                                 }
 
                             }
@@ -155,7 +152,7 @@ namespace ObneTro.Lib.Service.WebService
 
                     if (webEx.Status == WebExceptionStatus.ProtocolError)
                     {
-                        code = (HttpStatusCode)((webEx.Response as HttpWebResponse)).StatusCode;
+                        code = (webEx.Response as HttpWebResponse).StatusCode;
                     }
                     else
                     {
@@ -198,7 +195,7 @@ namespace ObneTro.Lib.Service.WebService
             }
         }
 
-        private void ScanTimeoutCallback(object state, bool timedOut)
+        private void TimeoutCallback(object state, bool timedOut)
         {
             if (timedOut)
             {

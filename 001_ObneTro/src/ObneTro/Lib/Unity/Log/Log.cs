@@ -80,8 +80,7 @@ namespace ObneTro.Lib.Unity.Log {
         public static void AddLog(string condition, LogType type) {
             // Uses a local time stamp. The list is static and grows until the next write clears
             // it.
-            DateTime time = DateTime.Now;
-            Log newLog = new Log(time, condition, type);
+            Log newLog = new Log(DateTime.Now, condition, type);
             // Logs come from any thread; the list is locked while it changes.
             lock (log) {
                 log.Add(newLog);

@@ -165,14 +165,14 @@ namespace ObneTro.Lib.Unity.Services {
                     lock(frameLock) {
                         (frame, frameWidth, frameHeight) = (camTex, width, height);
                     }
-                    var result = barcodeReader.Decode(frame, frameWidth, frameHeight);
-                    if(result != null) {
+                    var codeResult = barcodeReader.Decode(frame, frameWidth, frameHeight);
+                    if(codeResult != null) {
                         // The texts "000" and "0000" are discarded and scanning continues.
-                        if(result.Text == "000" || result.Text == "0000") {
-                            result = null;
+                        if(codeResult.Text == "000" || codeResult.Text == "0000") {
+                            codeResult = null;
                         }
                         else if(qrThread == Thread.CurrentThread) {
-                            this.result = result.Text;
+                            result = codeResult.Text;
                         }
                     }
                 }

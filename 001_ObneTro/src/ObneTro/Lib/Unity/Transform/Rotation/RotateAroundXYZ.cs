@@ -149,13 +149,13 @@ namespace ObneTro.Lib.Unity.Transform.Rotation
         /// <summary>
         /// Start the rotation with the given parameters.
         /// </summary>
-        /// <param name="speed">How long does it take to rotate the object?</param>
+        /// <param name="duration">How long does it take to rotate the object?</param>
         /// <param name="degree">How much should the object be rotated?</param>
-        public void StartRotation(float speed, Vector3 degree)
+        public void StartRotation(float duration, Vector3 degree)
         {
-            // Here speed is the duration in seconds per axis, e.g. degree (90, 0, 0) and speed 2
+            // The duration is in seconds per axis, e.g. degree (90, 0, 0) and duration 2
             // give 45 degrees per second on x.
-            this.speed = new Vector3(degree.x / speed, degree.y / speed, degree.z / speed);
+            speed = new Vector3(degree.x / duration, degree.y / duration, degree.z / duration);
             this.degree = degree;
             rotate = true;
         }

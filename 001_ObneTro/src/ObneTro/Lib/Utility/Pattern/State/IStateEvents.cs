@@ -5,7 +5,7 @@ namespace ObneTro.Lib.Utility.Pattern.State
     /// </summary>
     public interface IStateEvents
     {
-        void OnStateEnter(State stat, State previousState);
+        void OnStateEnter(State state, State previousState);
         void OnStateExit(State state, State nextState);
         void OnStateHandle(State state);
     }

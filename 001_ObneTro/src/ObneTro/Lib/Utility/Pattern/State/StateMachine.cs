@@ -71,13 +71,13 @@ namespace ObneTro.Lib.Utility.Pattern.State
 
             Logging.Log(stateMachineName + ": Switch to state " + newState.GetType().Name + " from state " + state.GetType().Name);
 
-            State temp = state;
+            State previousState = state;
 
             this.state = newState;
-            this.state.OnEnter(this, temp);
+            this.state.OnEnter(this, previousState);
             if (context != null)
             {
-                this.context.OnStateEnter(this.state, temp);
+                this.context.OnStateEnter(this.state, previousState);
 
             }
         }
