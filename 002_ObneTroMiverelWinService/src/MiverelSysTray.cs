@@ -134,8 +134,8 @@ namespace ObneTro.Miverel.WinService
         {
             _config.Lastvote = Util.GetUnixTime();
 
-            string lastCluster = GetNextCluster(GetLastVotedCluster());
-            _config.LastCluster = lastCluster;
+            string nextCluster = GetNextCluster(GetLastVotedCluster());
+            _config.LastCluster = nextCluster;
 
             string appPath = Util.GetMiverelAppPath();
             if (appPath == null) return;
@@ -156,7 +156,7 @@ namespace ObneTro.Miverel.WinService
                 _miverelProcess = Util.CreateProcess(appPath);
             }
 
-            _miverelProcess.StartInfo.Arguments = $"-code {lastCluster}";
+            _miverelProcess.StartInfo.Arguments = $"-code {nextCluster}";
             try
             {
                 _miverelProcess.Start();

@@ -39,10 +39,9 @@ namespace ObneTro.Miverel.WinService
 
                 // Send request
                 Uri uri = new Uri($"{Url}/cluster?appId=YOUR_APP_ID");
-                var task = Client.GetAsync(uri);
                 // Blocks on the async call; this runs on the UI thread, so the tray app waits for
                 // the response.
-                HttpResponseMessage response = task.Result;
+                HttpResponseMessage response = Client.GetAsync(uri).Result;
 
                 // See if the request was successful
                 if (response.IsSuccessStatusCode)
@@ -82,9 +81,9 @@ namespace ObneTro.Miverel.WinService
         /// </summary>
         private static string GetKey(string groupCode = null)
         {
-            string key = !string.IsNullOrWhiteSpace(groupCode) ? groupCode.Split('-')[1] : "";
+            string token = !string.IsNullOrWhiteSpace(groupCode) ? groupCode.Split('-')[1] : "";
 
-            return Util.Sha256("YOUR_KEY_SALT" + key + (Util.GetUnixTime() / 10000));
+            return Util.Sha256("YOUR_KEY_SALT" + token + (Util.GetUnixTime() / 10000));
         }
     }
 }

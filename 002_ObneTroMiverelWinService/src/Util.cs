@@ -20,13 +20,13 @@ namespace ObneTro.Miverel.WinService
         /// </summary>
         public static void Log(string messageLine)
         {
-            string root = Path.Combine(GetApplicationPath(), "Log.txt");
-            if (!File.Exists(root))
+            string logPath = Path.Combine(GetApplicationPath(), "Log.txt");
+            if (!File.Exists(logPath))
             {
-                File.Create(root).Dispose();
+                File.Create(logPath).Dispose();
             }
 
-            StreamWriter file = new StreamWriter(root, true);
+            StreamWriter file = new StreamWriter(logPath, true);
             file.WriteLine(messageLine);
             file.Close();
         }
@@ -129,13 +129,13 @@ namespace ObneTro.Miverel.WinService
             process.WaitForExit();
         }
 
-        public static Process CreateProcess(string name)
+        public static Process CreateProcess(string fileName)
         {
-            if (name == null) return null;
+            if (fileName == null) return null;
 
             return new Process
             {
-                StartInfo = {FileName = name},
+                StartInfo = {FileName = fileName},
             };
         }
 
