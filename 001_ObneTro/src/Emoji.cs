@@ -125,10 +125,10 @@ public class Emoji : MonoBehaviour
         // example, with a height of 600, 6 sprites and y = 250, the result is -1 + 6 - 250 / 100 =
         // 3. Integer division needs the height to be at least sprites.Length. A y at the very top
         // gives -1, which ChangeEmoji ignores.
-        int change =-1 + this.sprites.Length - y / (height / this.sprites.Length);
-        if (change != this.currentMood)
+        int mood =-1 + this.sprites.Length - y / (height / this.sprites.Length);
+        if (mood != this.currentMood)
         {
-            this.ChangeEmoji(change);
+            this.ChangeEmoji(mood);
         }
     }
 

@@ -13,7 +13,7 @@ namespace ObneTro.Miverel {
     public int imageId = -1;
 
     [SerializeField]
-    public IntEvent OnButtonPressed;
+    public StringEvent OnButtonPressed;
 
     public Text headerText;
 
@@ -28,7 +28,7 @@ namespace ObneTro.Miverel {
     public Image newsIcon;
 
     [Serializable]
-    public class IntEvent : UnityEngine.Events.UnityEvent<string> { }
+    public class StringEvent : UnityEngine.Events.UnityEvent<string> { }
 
     private Theme theme;
 
@@ -88,9 +88,9 @@ namespace ObneTro.Miverel {
 
       // The image is reloaded only when the image id changes, which avoids a request on every
       // refresh.
-      var newImage = imageId != item.circleImageId;
+      var imageChanged = imageId != item.circleImageId;
       imageId = item.circleImageId;
-      if (newImage) {
+      if (imageChanged) {
         LoadImage();
       }
 

@@ -37,8 +37,8 @@ namespace ObneTro.Miverel
 
         private List<ImageRequest> requests = new List<ImageRequest>();
 
-        // Keeps track of ImageCache size
-        int cacheSize = 150;
+        // The most images the cache holds
+        int maxCacheSize = 150;
 
         private bool isLoading;
 
@@ -115,14 +115,14 @@ namespace ObneTro.Miverel
         {
             ImageRequest request = requests.Find(x => x.imageId == id);
 
-            if ((int)code == 200)
+            if (code == HttpStatusCode.OK)
             {
                 Logging.Log(this, string.Format("Image loaded callback for image with id {0} succeded.", request.imageId));
                 MiverelImage image = MiverelImage.FromJson(body);
 
                 // Removes the oldest entry in insertion order before adding, so this path keeps
-                // the cache at most cacheSize (150) entries.
-                if (cache.Count >= cacheSize)
+                // the cache at most maxCacheSize (150) entries.
+                if (cache.Count >= maxCacheSize)
                 {
                     cache.RemoveAt(0);
                 }
@@ -196,8 +196,7 @@ namespace ObneTro.Miverel
             
             yield return www;
 
-            byte[] bytes;
-            bytes = www.bytes;
+            byte[] bytes = www.bytes;
             www.Dispose();
 
             // The 16x16 size is temporary, because LoadImage resizes the texture to the decoded

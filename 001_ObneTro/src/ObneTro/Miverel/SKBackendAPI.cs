@@ -299,7 +299,7 @@ namespace ObneTro.Miverel
         {
             // True only when both URLs equal the https-prefixed dev host. Both getters return the
             // same Backend.Url.
-            if (GetWriteURL() == "https://" + BACKEND_DEV_URL && GetReadURL() == "https://" + BACKEND_DEV_URL)
+            if (GetWriteURL() == HTTP + BACKEND_DEV_URL && GetReadURL() == HTTP + BACKEND_DEV_URL)
             {
                 return true;
             }
@@ -323,15 +323,13 @@ namespace ObneTro.Miverel
                     string key = Crypt.Sha256("YOUR_KEY_SALT" + group.token + (Util.GetUnixTime() / 10000));
                     listKeys.Add(key);
                 }
-                string joinedKey = string.Join(",", listKeys.ToArray());
-                return joinedKey;
+                return string.Join(",", listKeys.ToArray());
             }
             else
             {
-                string hash = "YOUR_KEY_SALT" + groupCode + (Util.GetUnixTime() / 10000);
-                string sha = Crypt.Sha256(hash);
+                string keySource = "YOUR_KEY_SALT" + groupCode + (Util.GetUnixTime() / 10000);
 
-                return sha;
+                return Crypt.Sha256(keySource);
             }
 
         }

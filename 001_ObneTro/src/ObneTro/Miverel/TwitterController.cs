@@ -152,7 +152,7 @@ namespace ObneTro.Miverel
                         },
                     (error) =>
                         {
-                            Logging.Log("Tweet Failed " + (error).message);
+                            Logging.Log("Tweet Failed " + error.message);
                         },
                     () =>
                     {

@@ -97,8 +97,8 @@ namespace ObneTro.Miverel {
             userTag.userTagCollection = collection;
           }
         }
-        var collectionTags = userTags.userTags.Where(userTags => userTags.userTagCollection != null).ToList();
-        userTags.userTags = userTags.userTags.Where(userTags => userTags.userTagCollection == null).ToList();
+        var collectionTags = userTags.userTags.Where(userTag => userTag.userTagCollection != null).ToList();
+        userTags.userTags = userTags.userTags.Where(userTag => userTag.userTagCollection == null).ToList();
         foreach (var collectionTag in collectionTags) {
           // Collections from different groups merge when their collection key matches; name, min
           // and max come from the first tag seen for that key.
@@ -140,10 +140,10 @@ namespace ObneTro.Miverel {
       foreach (var collection in collections) {
         collection.userTags = collection.userTags.GroupBy(x => x.id).Select(x => x.First()).ToList();
       }
-      var activeTabIds = MonoBehaviorSingleton<MiverelApplication.Utility.ApplicationUtility>.Instance.User.Tags;
+      var activeTagIds = MonoBehaviorSingleton<MiverelApplication.Utility.ApplicationUtility>.Instance.User.Tags;
       // Tags the user already holds start active; the rest start inactive.
-      var activeTags = tagsNoDuplications.Where(x => activeTabIds.Contains(x.id)).Select(y => new Lib.Unity.UI.Tag.Tag(y.name, 0, y.id)).ToList();
-      var inactiveTags = tagsNoDuplications.Where(x => !activeTabIds.Contains(x.id)).Select(y => new Lib.Unity.UI.Tag.Tag(y.name, 0, y.id)).ToList();
+      var activeTags = tagsNoDuplications.Where(x => activeTagIds.Contains(x.id)).Select(y => new Lib.Unity.UI.Tag.Tag(y.name, 0, y.id)).ToList();
+      var inactiveTags = tagsNoDuplications.Where(x => !activeTagIds.Contains(x.id)).Select(y => new Lib.Unity.UI.Tag.Tag(y.name, 0, y.id)).ToList();
       tagArea.Init(inactiveTags, activeTags);
 
       userTagsCollectionController.Init(collections);

@@ -76,7 +76,7 @@ namespace ObneTro.Miverel.Controller
         private ClusterItem CreateItem()
         {
             ClusterItem item = Instantiate(itemTemplate, content.transform, false);
-            item.OnButtonPressed = item.OnButtonPressed ?? new ClusterItem.IntEvent();
+            item.OnButtonPressed = item.OnButtonPressed ?? new ClusterItem.StringEvent();
             item.OnButtonPressed.AddListener(OpenTheme);
             item.gameObject.SetActive(true);
             return item;

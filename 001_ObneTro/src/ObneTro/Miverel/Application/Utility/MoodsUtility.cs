@@ -81,28 +81,28 @@ namespace ObneTro.Miverel.Application.Utility
         }
 
         /// <summary>
-        /// Sends queued moods one at a time starting at index id. On success the item is removed
-        /// and the same index now holds the next one, so id is not advanced; on failure id moves
-        /// on, leaving the failed mood queued.
+        /// Sends queued moods one at a time starting at index. On success the item is removed
+        /// and the same index now holds the next one, so index is not advanced; on failure index
+        /// moves on, leaving the failed mood queued.
         /// </summary>
-        public void PostPendingMoods(int id)
+        public void PostPendingMoods(int index)
         {
-            // Recursion stops when id passes the end of the queue, including an empty queue.
-            if (id < moods.sendPendingMoods.Count)
+            // Recursion stops when index passes the end of the queue, including an empty queue.
+            if (index < moods.sendPendingMoods.Count)
             {
-                SKBackendAPI.Instance.PostMood(-1, moods.sendPendingMoods[id], (postMoodId, code, response, header) =>
+                SKBackendAPI.Instance.PostMood(-1, moods.sendPendingMoods[index], (postMoodId, code, response, header) =>
                                                                                {
                                                                                    if (code == System.Net.HttpStatusCode.OK || code == System.Net.HttpStatusCode.Conflict)
                                                                                    {
                                                                                        // The mood is read again inside the callback; this
                                                                                        // relies on the queue not changing while the request
                                                                                        // is in flight.
-                                                                                       RemovePendingMood(moods.sendPendingMoods[id]);
-                                                                                       PostPendingMoods(id);
+                                                                                       RemovePendingMood(moods.sendPendingMoods[index]);
+                                                                                       PostPendingMoods(index);
                                                                                    }
                                                                                    else
                                                                                    {
-                                                                                       PostPendingMoods(id + 1);
+                                                                                       PostPendingMoods(index + 1);
                                                                                    }
                                                                                });
             }
@@ -129,9 +129,9 @@ namespace ObneTro.Miverel.Application.Utility
             return moods.themes.Find(t => t.clusterCode == theme.code)?.moods;
         }
 
-        public void AddMoodsFromMoodLogEntry(List<MoodLogEntry> moods)
+        public void AddMoodsFromMoodLogEntry(List<MoodLogEntry> entries)
         {
-            foreach (var entry in moods)
+            foreach (var entry in entries)
             {
                 foreach (var mood in entry.moods)
                 {
@@ -169,9 +169,9 @@ namespace ObneTro.Miverel.Application.Utility
             NotifyObservers();
         }
 
-        private void AddMoods(List<Mood> moods)
+        private void AddMoods(List<Mood> newMoods)
         {
-            foreach (Mood mood in moods)
+            foreach (Mood mood in newMoods)
             {
                 AddMood(mood);
             }

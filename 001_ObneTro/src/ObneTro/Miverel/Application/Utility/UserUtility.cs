@@ -94,7 +94,7 @@ namespace ObneTro.Miverel.Application.Utility
             }
             catch (System.Exception e)
             {
-                Logging.LogError(this, $"User: Can't create user. Exception, read below! ");
+                Logging.LogError(this, "User: Can't create user. Exception, read below! ");
                 Logging.LogException(e);
             }
             // Reset after the try/catch, so a non-OK response or a parse exception still lets a
@@ -111,13 +111,13 @@ namespace ObneTro.Miverel.Application.Utility
         {
             if (code == System.Net.HttpStatusCode.OK)
             {
-                ObneTro.Miverel.Application.State.User uu = Json.FromJson<ObneTro.Miverel.Application.State.User>(response);
-                Logging.Log(this, $"User: Successful received updates for User {uu.id}.");
+                ObneTro.Miverel.Application.State.User serverUser = Json.FromJson<ObneTro.Miverel.Application.State.User>(response);
+                Logging.Log(this, $"User: Successful received updates for User {serverUser.id}.");
                 // Only valid, name and tags come from the server; the local id and created are
                 // kept.
-                User.valid = uu.valid;
-                User.name = uu.name;
-                User.tags = uu.tags;
+                User.valid = serverUser.valid;
+                User.name = serverUser.name;
+                User.tags = serverUser.tags;
                 NotifyObservers();
             }
             else
@@ -145,7 +145,7 @@ namespace ObneTro.Miverel.Application.Utility
         {
             if (code == System.Net.HttpStatusCode.OK)
             {
-                Logging.Log(this, $"User: Successful updated.");
+                Logging.Log(this, "User: Successful updated.");
                 // After a successful PUT the user is fetched again, so local state ends up as the
                 // server's copy.
                 GetUserUpdates();
