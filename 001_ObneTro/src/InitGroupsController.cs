@@ -12,7 +12,7 @@ using UnityEngine.UI;
 using ObneTro.Lib.Service.ErrorReporter;
 using ZXing;
 
-public class InitGroupsController : SceneController, global::ObneTro.Miverel.Application.State.IApplicationStateObserver
+public class InitGroupsController : SceneController, IApplicationStateObserver
 {
     public InputField groupCode;
     public GameObject skip;
@@ -139,7 +139,7 @@ public class InitGroupsController : SceneController, global::ObneTro.Miverel.App
     }
 
 
-    public void ApplicationStateChanged(global::MiverelApplication.State.ApplicationState applicationState)
+    public void ApplicationStateChanged(MiverelApplication.State.ApplicationState applicationState)
     {
     }
 }

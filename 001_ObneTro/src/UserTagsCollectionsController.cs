@@ -14,12 +14,12 @@ public class UserTagsCollectionsController : MonoBehaviour
     public GameObject collectionTemplate;
 
     private List<UserTagCollection> collections;
-    private List<UserTagCollectionController> collectionGameObjects = new List<UserTagCollectionController>();
+    private List<UserTagCollectionController> collectionControllers = new List<UserTagCollectionController>();
 
     public void Init(List<UserTagCollection> collections)
     {
         this.collections = collections.OrderBy(collection => collection.collection).ToList();
-        foreach (global::ObneTro.Miverel.UserTagCollection collection in this.collections)
+        foreach (UserTagCollection collection in this.collections)
         {
             // Each collection gets its own copy of the template, and that copy is what IsValid and
             // GetActiveTags read later.
@@ -34,20 +34,20 @@ public class UserTagsCollectionsController : MonoBehaviour
             // Each new copy is moved to the front, so the screen order is the reverse of the loop
             // order.
             collectionGameObject.transform.SetAsFirstSibling();
-            this.collectionGameObjects.Add(collectionGameObject.GetComponent<UserTagCollectionController>());
+            this.collectionControllers.Add(collectionGameObject.GetComponent<UserTagCollectionController>());
         }
         // With no collections the whole area is hidden.
         this.gameObject.SetActive(collections.Any());
     }
 
     /// <summary>
-    /// Returns true when there are no collections.
+    /// Returns true when every collection is valid, also when there are none.
     /// </summary>
     public bool IsValid()
     {
-        foreach (var collection in this.collectionGameObjects)
+        foreach (var collectionController in this.collectionControllers)
         {
-            if (!collection.IsValid())
+            if (!collectionController.IsValid())
             {
                 return false;
             }
@@ -62,9 +62,9 @@ public class UserTagsCollectionsController : MonoBehaviour
     public List<int> GetActiveTags()
     {
         List<int> activeTags = new List<int>();
-        foreach (var collection in this.collectionGameObjects)
+        foreach (var collectionController in this.collectionControllers)
         {
-            activeTags.AddRange(collection.GetActiveTags());
+            activeTags.AddRange(collectionController.GetActiveTags());
         }
         return activeTags;
     }

@@ -11,8 +11,8 @@ namespace ObneTro.Miverel {
     /// <summary>
     /// Listeners are added, never removed, so calling this again on a reused item stacks handlers.
     /// </summary>
-    public void SetContent(string btnTex, UnityAction action = null) {
-      btnText.text = btnTex;
+    public void SetContent(string text, UnityAction action = null) {
+      btnText.text = text;
       if(action != null) {
         btn.onClick.AddListener(action);
       }

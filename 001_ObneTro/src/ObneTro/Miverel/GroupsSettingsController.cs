@@ -46,11 +46,11 @@ namespace ObneTro.Miverel {
         if (group.token != "") {
           var entry = Instantiate(groupEntry, groupsContent.transform, true);
           entry.name = group.name;
-          entry.gameObject.transform.localScale = new Vector3(1f, 1f, 1f);
+          entry.transform.localScale = new Vector3(1f, 1f, 1f);
           // The code passed is "id-token", the form GroupEntry checks against the persistent
           // groups.
-          entry.GetComponent<GroupEntry>().Init(group.token, group.name, $"{group.id}-{group.token}");
-          entry.gameObject.SetActive(true);
+          entry.GetComponent<GroupEntry>().Init(group.token, group.name, group.IdCode);
+          entry.SetActive(true);
         }
       }
     }

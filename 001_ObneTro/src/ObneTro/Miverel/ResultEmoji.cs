@@ -7,7 +7,7 @@ namespace ObneTro.Miverel {
     public Image marker;
     public float min = 0.25f;
     public float max = 1f;
-    private float currentValue;
+    private float scale;
 
     // Use this for initialization
     void Start() {
@@ -22,8 +22,8 @@ namespace ObneTro.Miverel {
     /// the defaults; zero hides the object.
     /// </summary>
     public void SetValue(float value) {
-      currentValue = min + (max - min) * value;
-      transform.localScale = new Vector3(currentValue, currentValue,currentValue);
+      scale = min + (max - min) * value;
+      transform.localScale = new Vector3(scale, scale,scale);
       if (value == 0f) {
         gameObject.SetActive(false);
       } else {

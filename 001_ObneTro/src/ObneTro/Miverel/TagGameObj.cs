@@ -29,21 +29,21 @@ namespace ObneTro.Miverel
             this.tagName = name;
             this.count = count;
 
-            string tmpRemove = "";
+            string removeMark = "";
             if (isActiveTag)
             {
-                tmpRemove = "X";
+                removeMark = "X";
             }
 
-            string tmpCount = "";
+            string countText = "";
             if (count > 0)
             {
-                tmpCount = "<color=#94A0A4>" + count.ToString() + "</color>  ";
+                countText = "<color=#94A0A4>" + count.ToString() + "</color>  ";
             }
 
             // Example: "fun", count 3, active gives "    fun     <color=#94A0A4>3</color>  X  ".
             // The count is shown only when above 0, and the "X" only for an active tag.
-            this.text.text = "    " + name + "     " + tmpCount + tmpRemove + "  ";
+            this.text.text = "    " + name + "     " + countText + removeMark + "  ";
 
             if (id == -1)
             {

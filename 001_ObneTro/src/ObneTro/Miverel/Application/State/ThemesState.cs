@@ -61,8 +61,7 @@ namespace ObneTro.Miverel.Application.State
         /// </summary>
         public static ThemeList CreateThemeListToThemeList(string json, string eTag)
         {
-            var result = new List<string>(Util.GetJsonArray<string>(json));
-            return new ThemeList { Themes = result, ETag = eTag};
+            return new ThemeList { Themes = new List<string>(Util.GetJsonArray<string>(json)), ETag = eTag};
         }
     }
 
