@@ -16,7 +16,7 @@ using Object = UnityEngine.Object;
 
 namespace Tests
 {
-    /// <summary>Issue 6: show a theme, vote with the emoji, see the results, share; through the host's main scene.</summary>
+    /// <summary>Voting: show a theme, vote with the emoji, see the results, share; through the host's main scene.</summary>
     [Collection("App")]
     public class VotingTests : AppConsoleTests
     {

@@ -303,19 +303,19 @@ namespace ObneTro.Miverel.Application.Utility
         public List<Theme> CurrentThemes()
         {
             List<string> codes = themes.current.Themes;
-            return themes.themes.Where(theme => codes.Contains(theme.code)).ToList().OrderBy(d => codes.IndexOf(d.code)).ToList();
+            return themes.themes.Where(theme => codes.Contains(theme.code)).OrderBy(d => codes.IndexOf(d.code)).ToList();
         }
 
         public List<Theme> NearbyThemes()
         {
             List<string> codes = themes.nearby.Themes;
-            return themes.themes.Where(theme => codes.Contains(theme.code)).ToList().OrderBy(d => codes.IndexOf(d.code)).ToList();
+            return themes.themes.Where(theme => codes.Contains(theme.code)).OrderBy(d => codes.IndexOf(d.code)).ToList();
         }
 
         public List<Theme> MyThemes()
         {
             List<string> codes = themes.my.Themes;
-            return themes.themes.Where(theme => codes.Contains(theme.code)).ToList().OrderBy(d => codes.IndexOf(d.code)).ToList();
+            return themes.themes.Where(theme => codes.Contains(theme.code)).OrderBy(d => codes.IndexOf(d.code)).ToList();
         }
 
         /// <summary>
@@ -328,7 +328,7 @@ namespace ObneTro.Miverel.Application.Utility
             
             if (localTheme != null)
             {
-                themes.themes[themes.themes.IndexOf(localTheme)] = themes.themes[themes.themes.IndexOf(localTheme)].Update(theme);
+                themes.themes[themes.themes.IndexOf(localTheme)] = localTheme.Update(theme);
                 Log.Logging.Log(typeof(ThemesState).Name, "The theme '" + theme.name + "' with the code '" + theme.code + "' is already available. It was updated.");
 
                 if (notify)
@@ -380,11 +380,11 @@ namespace ObneTro.Miverel.Application.Utility
             NotifyObservers();
         }
 
-        public void AddThemeToMy(string list)
+        public void AddThemeToMy(string code)
         {
-            if (!themes.my.Themes.Contains(list))
+            if (!themes.my.Themes.Contains(code))
             {
-                themes.my.Themes.Insert(0, list);
+                themes.my.Themes.Insert(0, code);
             }
 
             NotifyObservers();
@@ -398,7 +398,7 @@ namespace ObneTro.Miverel.Application.Utility
         {
             for (var i = list.Themes.Count - 1; i >= 0; i--)
             {
-                var theme = themes.themes.Find(code => code.code == list.Themes[i]);
+                var theme = themes.themes.Find(t => t.code == list.Themes[i]);
                 
                 if (theme == null)
                 {
@@ -429,7 +429,6 @@ namespace ObneTro.Miverel.Application.Utility
 
         public MultiThemeLoader(List<string> themes, Action<List<Theme>> callback)
         {
-            loadingList.Clear();
             this.callback = callback;
             
             for (int i = 0; i < themes.Count; i++)
@@ -463,7 +462,7 @@ namespace ObneTro.Miverel.Application.Utility
 
         private void LoadThemeCallback(int id, System.Net.HttpStatusCode code, string response, System.Net.WebHeaderCollection header)
         {
-            KeyValuePair<int, string> p = loadingList[0];
+            KeyValuePair<int, string> loading = loadingList[0];
             
             if (code == System.Net.HttpStatusCode.OK)
             {
@@ -482,7 +481,7 @@ namespace ObneTro.Miverel.Application.Utility
                 // Not Modified, a server or a network error reuse the locally stored theme, if
                 // there is one; any other non-OK status leaves that theme out of the result, which
                 // ReplaceThemes would then drop from the catalogue.
-                Theme localTheme = MonoBehaviorSingleton<MiverelApplication.Utility.ApplicationUtility>.Instance.Themes.GetTheme(p.Value);
+                Theme localTheme = MonoBehaviorSingleton<MiverelApplication.Utility.ApplicationUtility>.Instance.Themes.GetTheme(loading.Value);
                 if (localTheme != null)
                 {
                     loadedThemes.Add(localTheme);

@@ -33,7 +33,7 @@ namespace ObneTro.Miverel.Application.Utility
         /// Only the shared state is stored here. Subclasses pick their own slice in their
         /// constructors.
         /// </summary>
-        public AbstractStateUtility(ApplicationState state) => (this.state) = (state);
+        public AbstractStateUtility(ApplicationState state) => this.state = state;
         protected abstract global::ElbeNo.Pattern.Observer Observer();
         public void Subscribe(global::ElbeNo.Pattern.IObserverListener obj) => Observer().Subscribe(obj);
         public void UnSubscribe(global::ElbeNo.Pattern.IObserverListener obj) => Observer().Unsubscribe(obj);
@@ -117,9 +117,9 @@ namespace ObneTro.Miverel.Application.Utility
             ObneTro.Lib.Unity.Log.Logging.Log(this, "Request evaluation for the theme " + theme.name + " (" + theme.code);
             // The hash code is the correlation id passed through both the location query and the
             // backend call, so the callbacks can find the theme again.
-            var tuple = new KeyValuePair<int, Theme>(theme.GetHashCode(), theme);
-            evaluationRequests.Add(tuple);
-            GeoLocationService.Instance.Query(tuple.Key, CallbackStatsCoords);
+            var request = new KeyValuePair<int, Theme>(theme.GetHashCode(), theme);
+            evaluationRequests.Add(request);
+            GeoLocationService.Instance.Query(request.Key, CallbackStatsCoords);
         }
         /// <summary>
         /// If no request matches the id, Find returns a default pair whose Value is null. In that
@@ -127,8 +127,7 @@ namespace ObneTro.Miverel.Application.Utility
         /// </summary>
         private void CallbackStatsCoords(int id, float? lat, float? lon)
         {
-            var requerst = evaluationRequests.Find((x) => x.Key == id);
-            var theme = requerst.Value;
+            var theme = evaluationRequests.Find((x) => x.Key == id).Value;
             if (theme == null) { return; }
             SKBackendAPI.Instance.GetMoodStats(id, lat, lon, theme.code, CallbackStats);
         }
@@ -166,18 +165,18 @@ namespace ObneTro.Miverel.Application.Utility
         /// At most one set is kept per cluster code. A new set for a known code replaces the old
         /// one in place and keeps its list position. Observers are notified either way.
         /// </summary>
-        public void AddEvaluations(EvaluationSet evaluation)
+        public void AddEvaluations(EvaluationSet evaluationSet)
         {
-            var found = evaluations.evaluations.Find((ev) => ev.clusterCode == evaluation.clusterCode);
+            var found = evaluations.evaluations.Find((ev) => ev.clusterCode == evaluationSet.clusterCode);
             if (found == null)
             {
-                ObneTro.Lib.Unity.Log.Logging.Log(typeof(EvaluationState).Name, "Add evaluations for theme with code " + evaluation.clusterCode);
-                evaluations.evaluations.Add(evaluation);
+                ObneTro.Lib.Unity.Log.Logging.Log(typeof(EvaluationState).Name, "Add evaluations for theme with code " + evaluationSet.clusterCode);
+                evaluations.evaluations.Add(evaluationSet);
             }
             else
             {
-                ObneTro.Lib.Unity.Log.Logging.Log(typeof(EvaluationState).Name, "Update evaluations for theme with code " + evaluation.clusterCode);
-                evaluations.evaluations[evaluations.evaluations.IndexOf(found)] = evaluation;
+                ObneTro.Lib.Unity.Log.Logging.Log(typeof(EvaluationState).Name, "Update evaluations for theme with code " + evaluationSet.clusterCode);
+                evaluations.evaluations[evaluations.evaluations.IndexOf(found)] = evaluationSet;
             }
             NotifyObservers();
         }
@@ -207,7 +206,7 @@ namespace ObneTro.Miverel.Application.Utility
                 return general.dataPath;
             }
         }
-        public string DataPathToSpecialFolder => Path.Combine(new string[] { Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "obnetro GmbH/MIVEREL KAWSAY") });
+        public string DataPathToSpecialFolder => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "obnetro GmbH/MIVEREL KAWSAY");
         public List<MiverelNotification> PendingNotifications => general.pendingNotifications;
         public List<string> PersistentGroups => general.persistentGroups;
         public Tuple<float?, float?> GeoLocation => general.defaultGeolocation;
@@ -353,28 +352,28 @@ namespace ObneTro.Miverel.Application.Utility
         /// </summary>
         private void AddGroup(Group group)
         {
-            var index = groups.groups.Find((item) => item.id == group.id);
-            if (index == null)
+            var existing = groups.groups.Find((item) => item.id == group.id);
+            if (existing == null)
             {
                 groups.groups.Add(group);
                 ObneTro.Lib.Unity.Log.Logging.Log(typeof(ThemesState).Name, string.Format("The Group '{0}' with the code '{1}-{2}' was added successful.", group.name, group.id, group.token));
             }
             else
             {
-                groups.groups[groups.groups.IndexOf(index)] = group;
+                groups.groups[groups.groups.IndexOf(existing)] = group;
                 ObneTro.Lib.Unity.Log.Logging.Log(typeof(GroupState).Name, string.Format("The group '{0}' with the code '{1}-{2}' is already available. It was updated.", group.name, group.id, group.token));
             }
         }
         public void RemoveGroup(Group group)
         {
-            var ex = groups.groups.Find((item) => item.id == group.id);
-            if (ex == null)
+            var existing = groups.groups.Find((item) => item.id == group.id);
+            if (existing == null)
             {
                 ObneTro.Lib.Unity.Log.Logging.Log(typeof(ThemesState).Name, string.Format("The Group '{0}' with the code '{1}-{2}' can not be removed, because it wasn't added before.", group.name, group.id, group.token));
             }
             else
             {
-                groups.groups.Remove(ex);
+                groups.groups.Remove(existing);
                 NotifyObservers();
 
                 ObneTro.Lib.Unity.Log.Logging.Log(typeof(GroupState).Name, string.Format("The group '{0}' with the code '{1}-{2}' was removed successful.", group.name, group.id, group.token));
@@ -434,10 +433,10 @@ namespace ObneTro.Miverel.Application.Utility
             var request = requests.Find((x) => x.id == id);
             if (code == HttpStatusCode.OK && request != null && data != null)
             {
-                var json = Json.FromJson<Tokens>(data);
+                var tokenList = Json.FromJson<Tokens>(data);
                 // Only the token whose id matches the requested id is used. If none matches, the
                 // request ends as refused.
-                var token = json.tokens.Find((t) => t.id == request.id);
+                var token = tokenList.tokens.Find((t) => t.id == request.id);
                 if (token == null) { request.callback?.Invoke(false, request.token, null, null); requests.Remove(request); return; }
                 var group = new Group() { token = request.token, name = token.name, id = token.id };
                 request.callback?.Invoke(true, request.token, group.name, null);
@@ -474,7 +473,6 @@ namespace ObneTro.Miverel.Application.Utility
         /// </summary>
         private void GroupUpdateResponse(int id, HttpStatusCode code, string response, WebHeaderCollection header)
         {
-            var groups = this.groups.groups;
             ObneTro.Lib.Unity.Log.Logging.Log(typeof(GroupState).Name, string.Format("Update group {0}.", id));
             switch (code)
             {
